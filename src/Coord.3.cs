@@ -1,0 +1,170 @@
+using System.IO;
+using QUADATIA.BackSlope;
+using QUADATIA.BlockFourPar;
+using QUADATIA.BlockKP;
+using QUADATIA.Grid;
+using QUADATIA.Mosaic;
+using QUADATIA.Unity;
+using QUADATIA.Structure;
+using QUADATIA.Common;
+using QUADATIA.DAT;
+using QUADATIA.Formula;
+
+namespace QUADATIA.CoordLib
+{
+	public partial class Coord
+	{
+		/// <summary>
+		/// xyh转本地坐标系BLH
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void xyh2LocalXYZBLH(QUADATIADatumPar datumPar, QUADATIATempPar tempPar,
+			double x, double y, double h,
+			ref double B, ref double L, ref double H,
+			ref double X, ref double Y, ref double Z)
+		{
+			double FixX = 0.0;
+			double FixY = 0.0;
+			double FixH = 0.0;
+
+			double xa = 0.0;
+			double ya = 0.0;
+
+			//去除假定坐标
+			if (datumPar.FPType == 1)
+			{
+				xtox_false(datumPar.FPs, ref x, ref y);
+			}
+
+			if (datumPar.FPType == 7)
+			{
+				xtox_JD_false(datumPar.FPs, ref x, ref y);
+			}
+
+			if (datumPar.IsEnable2ndXYZGrid != 0)
+			{
+				if (datumPar.XYZGridFile2 != "")
+				{
+					if (File.Exists(datumPar.pXYZGrid2.FilePath))
+					{
+						FixX = 0.0;
+						FixY = 0.0;
+						FixH = 0.0;
+						B = 0;
+						L = 0;
+						H = 0;
+
+						xa = x;
+						ya = y;
+
+						//一维格网使用基准面的中央子午线
+						datumPar.pXYZGrid2.CM = datumPar.CM;
+
+						if (Grid.GridFixXYZ(datumPar.pXYZGrid2, x, y, out FixY, out FixX, out FixH) != -1.0)
+						{
+							xa -= FixX;
+							ya -= FixY;
+						}
+
+						if (Grid.GridFixXYZ(datumPar.pXYZGrid2, xa, ya, out FixY, out FixX, out FixH) != -1.0)
+						{
+							x -= FixX;
+							y -= FixY;
+							h += FixH;
+						}
+					}
+				}
+			}
+
+			if (datumPar.nVersion < 17)
+			{
+				//将平面转换为B,L
+				xtoB((Coord.ProjectionEnum)datumPar.SEPType,
+					tempPar.pEllipser[datumPar.EID].A84, tempPar.pEllipser[datumPar.EID].E2, datumPar.PPs,
+					x,
+					y,
+					h,
+					out B, out L, out H,
+					datumPar.PPs.North, datumPar.PPs.Eath);
+			}
+			else
+			{
+				//BLTOXY
+				xtoB((Coord.ProjectionEnum)datumPar.SEPType,
+					datumPar.LEAxis,
+					datumPar.LEOblate,
+					datumPar.PPs,
+					x,
+					y,
+					h,
+					out B, out L, out H,
+					datumPar.PPs.North, datumPar.PPs.Eath);
+			}
+
+			H = h;
+
+			if (datumPar.nVersion < 17)
+			{
+				BtoX(tempPar.pEllipser[datumPar.EID].A84,
+					tempPar.pEllipser[datumPar.EID].E2,
+					B,
+					L,
+					H,
+					out X, out Y, out Z);
+			}
+			else
+			{
+				BtoX(datumPar.LEAxis,
+					datumPar.LEOblate,
+					B,
+					L,
+					H,
+					out X, out Y, out Z);
+			}
+		}
+
+		/// <summary>
+		/// XYZ转本地坐标系XYZ和BLH
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public static void XYZ2LocalXYZBLH(QUADATIADatumPar datumPar, QUADATIATempPar tempPar,
+			double X84, double Y84, double Z84,
+			ref double X, ref double Y, ref double Z,
+			ref double B, ref double L, ref double H)
+		{
+			double A = 0.0;
+			double F = 0.0;
+			double h = 0.0;
+			double x28 = 0.0;
+			double y28 = 0.0;
+			double h28 = 0.0;
+
+			if (datumPar.nVersion < 17)
+			{
+				XtoB(tempPar.pEllipser[datumPar.EID].A84,
+					tempPar.pEllipser[datumPar.EID].E2,
+					X84,
+					Y84,
+					Z84,
+					out A, out F, out h);
+			}
+			else
+			{
+				XtoB(datumPar.SEAxis,
+					datumPar.SEOblate,
+					X84,
+					Y84,
+					Z84,
+					out A, out F, out h);
+			}
+
+			BLHtoxyh(datumPar, tempPar, A, F, h, out x28, out y28, out h28);
+
+			//平面Y
+			DeleteReelNumber((Coord.ProjectionEnum)datumPar.SEPType, datumPar.PPs, ref y28);
+
+			xyh2LocalXYZBLH(datumPar, tempPar, x28, y28, h28, ref B, ref L, ref H, ref X, ref Y, ref Z);
+		}
+	}
+
+}

@@ -15,7 +15,11 @@ namespace QUADATIA.CoordLib
         public double WY = 0;		    //Y方向旋转参数
         public double WZ = 0;		    //Z方向旋转参数
         public double K = 0;		    //尺度参数
+        public double X0 = 0;		    //Molodenski-Badekas旋转中心X
+        public double Y0 = 0;		    //Molodenski-Badekas旋转中心Y
+        public double Z0 = 0;		    //Molodenski-Badekas旋转中心Z
         public int EncrySerialNo = 0;	//加密序列号
+        public int EncryptionPWD = 1;	//加密因子
         public QUADATIASevenPar()
         { }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using CMathAligorithm;
 using System.Runtime.CompilerServices;
 
 namespace QUADATIA.CoordLib
@@ -65,7 +64,7 @@ namespace QUADATIA.CoordLib
                 double px = projected[i].X;
                 double py = projected[i].Y;
                 double pz = projected[i].Z;
-                XtoX_Bursa_False(sevenPar, ref px, ref py, ref pz);
+                XtoX_Bursa_Simple_False__(sevenPar, ref px, ref py, ref pz);
                 sum += pz - local[i].Z;
             }
 
@@ -121,7 +120,7 @@ namespace QUADATIA.CoordLib
                 values[i * 3 + 2] = pXYZDArray[i].Z - pXYZSArray[i].Z;
             }
 
-            if (qbDwosxssi8V23PRTBe(matrix, count * 3, 7, values, work) == 0)
+            if (LeastSquareSolve(matrix, count * 3, 7, values, work) == 0)
             {
                 return true;
             }
@@ -163,7 +162,7 @@ namespace QUADATIA.CoordLib
                 values[i * 3 + 2] = target[i].Z - source[i].Z;
             }
 
-            if (qbDwosxssi8V23PRTBe(matrix, count * 3, 3, values, work) == 0)
+            if (LeastSquareSolve(matrix, count * 3, 3, values, work) == 0)
             {
                 return true;
             }
@@ -219,7 +218,7 @@ namespace QUADATIA.CoordLib
                 values[i * 3 + 2] = target[i].Z - source[i].Z;
             }
 
-            if (qbDwosxssi8V23PRTBe(matrix, count * 3, 6, values, work) == 0)
+            if (LeastSquareSolve(matrix, count * 3, 6, values, work) == 0)
             {
                 return true;
             }

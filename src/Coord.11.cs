@@ -3,7 +3,6 @@ namespace QUADATIA.CoordLib
 {
     public partial class Coord
     {
-        public static int IsEncrypted;
         // Methods
         private static int QRDecompose(object a, int m, int n, object q)
         {

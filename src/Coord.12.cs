@@ -1,16 +1,9 @@
 using System;
-using EVLENOR.CoordLib;
-using QUADATIA.Solution;
-using QUADATIA.GIS.Desktop;
-using QUADATIA.Framework.Common;
-using QUADATIA.MathSupport;
 namespace QUADATIA.CoordLib
 {
     public partial class Coord
     {
         public static ExpandMethod expandmethod = ExpandMethod.unknow;
-        public static int IsEncrypted = 0;
-        public static int e2formula = 2; //选择计算测量椭球的偏心率平方的公式，1：e*e = (a * a - b * b) / (a * a)； 2： e*e = (2f-f*f);
         /// <summary>
         /// 坐标反算(改写CS前数据已加密)
         /// </summary>

@@ -8,11 +8,6 @@ namespace QUADATIA.CoordLib
     public partial class Coord
     {
         /// <summary>
-        /// 变换公式选择
-        /// </summary>
-        public static int e2formula = 1; //0---5.2.3公式计算  1---5.2.6计算
-
-        /// <summary>
         /// 路线坐标转大地坐标
         /// </summary>
         /// <param name="x">里程</param>

@@ -5,7 +5,6 @@ namespace QUADATIA.CoordLib
 {
     public partial class Coord
     {
-        public static int IsEncrypted=0;
         public static int helmertformula = 0;
         public static int e2formula = 0;
 
@@ -28,7 +27,7 @@ namespace QUADATIA.CoordLib
             int m_Add;
             switch (nModel)
             {
-                case ProjectionEnum.Guass:
+                case ProjectionEnum.Guas3:
                     {
                         bAdd = true;
                         par.Add = (int)(par.Lo * 180 / Math.PI / 3);
@@ -74,7 +73,7 @@ namespace QUADATIA.CoordLib
             int m_Add;
             switch (nModel)
             {
-                case ProjectionEnum.Guass:
+                case ProjectionEnum.Guas3:
                     {
                         bAdd = true;
                         par.Add = (int)(par.Lo * 180 / Math.PI / 3);
@@ -325,7 +324,7 @@ namespace QUADATIA.CoordLib
                     XtoX_MolodenskiBadekas(sPar, ref X, ref Y, ref Z);
                     break;
                 case ConvertEnum.Onetouch:
-                    XtoX_Bursa_False(sPar, ref X, ref Y, ref Z);
+                    XtoX_Bursa_Simple_False__(sPar, ref X, ref Y, ref Z);
                     break;
                 case ConvertEnum.None:
                     break;

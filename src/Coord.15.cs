@@ -1,14 +1,12 @@
 using System;
 using System.Windows.Forms;
 using QUADATIA;
-using QUADATIA.Algorithm;
+using Algorithm;
 
 namespace QUADATIA.CoordLib
 {
     public partial class Coord
     {
-        public static Int32 IsEncrypted = 0;
-
         #region 转换成测量坐标系-单点模式
 
         /// <summary>
@@ -232,7 +230,7 @@ namespace QUADATIA.CoordLib
             Double[] Q = new Double[9];
             Int32 RowCount = 3;
             Int32 ColCount = 3;
-            if (0 != HouseholderSolve(A, RowCount, ColCount, B, Q))
+            if (0 != LeastSquareSolve(A, RowCount, ColCount, B, Q))
             {
                 X = B[0];
                 Y = B[1];

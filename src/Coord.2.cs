@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Runtime.CompilerServices;
+using System.Windows.Forms;
 
 namespace QUADATIA.CoordLib
 {
@@ -10,7 +12,7 @@ namespace QUADATIA.CoordLib
 		{
 			bool fixGridApplied = false;
 			IsEncrypted = datumPar.IsEncrypted;
-			DeleteReelNumber((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.PPs, ref y);
+			DeleteReelNumber((Coord.ProjectionEnum)datumPar.nProj, datumPar.PPs, ref y);
 			double planeX = x;
 			double planeY = y;
 			double geoX = 0d;
@@ -19,7 +21,7 @@ namespace QUADATIA.CoordLib
 			double savedH = -1d;
 			H = h;
 
-			if (datumPar.IsEnable2ndXYZGrid != 0 && r3IVrK7xhMJLJ7sAxn(datumPar.XYZGridFile2, "") && bQih9ZBm5TeWr82XK6(datumPar.pXYZGrid2.FilePath))
+			if (datumPar.IsEnable2ndXYZGrid != 0 && datumPar.XYZGridFile2 != "" && File.Exists(datumPar.pXYZGrid2.FilePath))
 			{
 				double dx = 0d;
 				double dy = 0d;
@@ -29,7 +31,7 @@ namespace QUADATIA.CoordLib
 				H = 0d;
 				double gridX = x;
 				double gridY = y;
-				su3JhOfOEGLZ6CYTjL(datumPar.pXYZGrid2, zvrV7M45PuORa0MSOQ(datumPar));
+				InitGrid(datumPar.pXYZGrid2, datumPar.nGridType);
 				if (Grid.GridFixXYZ(datumPar.pXYZGrid2, x, y, ref dy, ref dx, ref dh) != -1d)
 				{
 					gridX -= dx;
@@ -43,13 +45,13 @@ namespace QUADATIA.CoordLib
 				}
 			}
 
-			if (datumPar.IsEnable2ndXYGrid != 0 && r3IVrK7xhMJLJ7sAxn(datumPar.XYGridFile2, "") && bQih9ZBm5TeWr82XK6(datumPar.pXYGrid2.FilePath))
+			if (datumPar.IsEnable2ndXYGrid != 0 && datumPar.XYGridFile2 != "" && File.Exists(datumPar.pXYGrid2.FilePath))
 			{
 				double gridX = x;
 				double gridY = y;
 				double dx = 0d;
 				double dy = 0d;
-				su3JhOfOEGLZ6CYTjL(datumPar.pXYGrid2, zvrV7M45PuORa0MSOQ(datumPar));
+				InitGrid(datumPar.pXYGrid2, datumPar.nGridType);
 				if (Grid.GridFixXY(datumPar.pXYGrid2, x, y, ref dy, ref dx) != -1d)
 				{
 					gridX -= dx;
@@ -62,41 +64,41 @@ namespace QUADATIA.CoordLib
 				}
 			}
 
-			if (datumPar.IsEnableBGrid != 0 && datumPar.IsEnableLGrid != 0 && r3IVrK7xhMJLJ7sAxn(datumPar.BGridFile, "") && r3IVrK7xhMJLJ7sAxn(datumPar.LGridFile, ""))
+			if (datumPar.IsEnableBGrid != 0 && datumPar.IsEnableLGrid != 0 && datumPar.BGridFile != "" && datumPar.LGridFile != "")
 			{
 				if (datumPar.nVersion < 17)
 				{
-					xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), FN9P7GomrABCWZCJOw(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+					xtoB((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 				}
 				else
 				{
-					xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+					xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 				}
-				string dataPath = (string)ktOT4b1oHMBZeQORvr();
+				string dataPath = (string)Application.StartupPath;
 
-				su3JhOfOEGLZ6CYTjL(datumPar.pBFixGrid, 4);
-				if (bQih9ZBm5TeWr82XK6(X19PXWheKYAsArfTjE(dataPath, eVE8cQis93M5sdxcun(128), datumPar.BGridFile)))
+				InitGrid(datumPar.pBFixGrid, 4);
+				if (File.Exists(dataPath + GetString(128) + datumPar.BGridFile))
 				{
-					datumPar.pBFixGrid.FilePath = (string)X19PXWheKYAsArfTjE(dataPath, eVE8cQis93M5sdxcun(128), datumPar.BGridFile);
+					datumPar.pBFixGrid.FilePath = (string)dataPath + GetString(128) + datumPar.BGridFile;
 				}
-				else if (bQih9ZBm5TeWr82XK6(X19PXWheKYAsArfTjE(dataPath, eVE8cQis93M5sdxcun(150), datumPar.BGridFile)))
+				else if (File.Exists(dataPath + GetString(150) + datumPar.BGridFile))
 				{
-					datumPar.pBFixGrid.FilePath = (string)X19PXWheKYAsArfTjE(dataPath, eVE8cQis93M5sdxcun(150), datumPar.BGridFile);
+					datumPar.pBFixGrid.FilePath = (string)dataPath + GetString(150) + datumPar.BGridFile;
 				}
-				double dB = VyFT4NSs7Yki0jyrER(datumPar.pBFixGrid, B, L);
+				double dB = GetGridValue(datumPar.pBFixGrid, B, L);
 				dB = dB / 10000d / 3600d / 180d * Math.PI;
 				B += dB;
 
-				su3JhOfOEGLZ6CYTjL(datumPar.pLFixGrid, 4);
-				if (bQih9ZBm5TeWr82XK6(X19PXWheKYAsArfTjE(dataPath, eVE8cQis93M5sdxcun(128), datumPar.LGridFile)))
+				InitGrid(datumPar.pLFixGrid, 4);
+				if (File.Exists(dataPath + GetString(128) + datumPar.LGridFile))
 				{
-					datumPar.pLFixGrid.FilePath = (string)X19PXWheKYAsArfTjE(dataPath, eVE8cQis93M5sdxcun(128), datumPar.LGridFile);
+					datumPar.pLFixGrid.FilePath = (string)dataPath + GetString(128) + datumPar.LGridFile;
 				}
-				else if (bQih9ZBm5TeWr82XK6(X19PXWheKYAsArfTjE(dataPath, eVE8cQis93M5sdxcun(150), datumPar.LGridFile)))
+				else if (File.Exists(dataPath + GetString(150) + datumPar.LGridFile))
 				{
-					datumPar.pLFixGrid.FilePath = (string)X19PXWheKYAsArfTjE(dataPath, eVE8cQis93M5sdxcun(150), datumPar.LGridFile);
+					datumPar.pLFixGrid.FilePath = (string)dataPath + GetString(150) + datumPar.LGridFile;
 				}
-				double dL = VyFT4NSs7Yki0jyrER(datumPar.pLFixGrid, B, L);
+				double dL = GetGridValue(datumPar.pLFixGrid, B, L);
 				dL = dL / 10000d / 3600d / 180d * Math.PI;
 				L += dL;
 				fixGridApplied = true;
@@ -104,25 +106,25 @@ namespace QUADATIA.CoordLib
 
 			if (!fixGridApplied)
 			{
-				if (Mav0GiIBNlduBd4Wlx(datumPar) == 3)
+				if (datumPar.eConvertMethod == 3)
 				{
-					XtoX_Bursa(datumPar.SPs, ref x, ref y, ref h);
+					XtoX_Bursa_Simple__(datumPar.SPs, ref x, ref y, ref h);
 					if (datumPar.nVersion < 17)
 					{
-						xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), FN9P7GomrABCWZCJOw(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+						xtoB((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 					}
 					else
 					{
-						xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+						xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 					}
-					if (coYP3mH4GFAdnCl2a6(datumPar) != 0 && IqlHN50VQyIlPuDmbm(datumPar) != 1 && coYP3mH4GFAdnCl2a6(datumPar) != 2)
+					if (datumPar.nProj != 0 && datumPar.nPlaneMethod != 1 && datumPar.nProj != 2)
 					{
 						H = h;
 					}
 				}
 				else
 				{
-					switch (IqlHN50VQyIlPuDmbm(datumPar))
+					switch (datumPar.nPlaneMethod)
 					{
 					case 1:
 						xtox_false(datumPar.FPs, ref x, ref y);
@@ -143,11 +145,11 @@ namespace QUADATIA.CoordLib
 						xtox_LGOOneStep_false(datumPar.KPs, ref x, ref y);
 						break;
 					case 3:
-						if (QYItdCvXwWvFi4d6S5(datumPar) != null && bQih9ZBm5TeWr82XK6(datumPar.pXYGrid.FilePath))
+						if (datumPar.XYGridFile != null && File.Exists(datumPar.pXYGrid.FilePath))
 						{
 							double dx = 0d;
 							double dy = 0d;
-							su3JhOfOEGLZ6CYTjL(datumPar.pXYGrid, zvrV7M45PuORa0MSOQ(datumPar));
+							InitGrid(datumPar.pXYGrid, datumPar.nGridType);
 							if (Grid.GridFixXY(datumPar.pXYGrid, x, y, ref dy, ref dx) != -1d)
 							{
 								x -= dx;
@@ -157,7 +159,7 @@ namespace QUADATIA.CoordLib
 						break;
 					}
 
-					if (iviV2c5bL3HS0vSqe2(datumPar) == 1 && q1bOuJYiJEHPEwkLkD(datumPar) != 0)
+					if (datumPar.nHeightMethod == 1 && datumPar.nHFixMode != 0)
 					{
 						double fitX = x;
 						double fitY = y;
@@ -166,17 +168,17 @@ namespace QUADATIA.CoordLib
 							fitX = planeX;
 							fitY = planeY;
 						}
-						else if (Mav0GiIBNlduBd4Wlx(datumPar) != 0)
+						else if (datumPar.eConvertMethod != 0)
 						{
 							fitX = 0d;
 							fitY = 0d;
 							if (datumPar.nVersion < 17)
 							{
-								Btox((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), FN9P7GomrABCWZCJOw(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), datumPar.PPs, B, L, ref H, ref fitX, ref fitY, datumPar.PPs.North, datumPar.PPs.Eath);
+								Btox((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, B, L, ref H, ref fitX, ref fitY, datumPar.PPs.North, datumPar.PPs.Eath);
 							}
 							else
 							{
-								Btox((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L, ref H, ref fitX, ref fitY, datumPar.PPs.North, datumPar.PPs.Eath);
+								Btox((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L, ref H, ref fitX, ref fitY, datumPar.PPs.North, datumPar.PPs.Eath);
 							}
 							if (B == 0d && L == 0d)
 							{
@@ -185,20 +187,20 @@ namespace QUADATIA.CoordLib
 							}
 						}
 
-						if (q1bOuJYiJEHPEwkLkD(datumPar) == 5)
+						if (datumPar.nHFixMode == 5)
 						{
 							double fitB = 0d;
 							double fitL = 0d;
 							double fitH = 0d;
 							if (datumPar.nVersion < 17)
 							{
-								xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), FN9P7GomrABCWZCJOw(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), datumPar.PPs, x, y, h, ref fitB, ref fitL, ref fitH, datumPar.PPs.North, datumPar.PPs.Eath);
+								xtoB((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, x, y, h, ref fitB, ref fitL, ref fitH, datumPar.PPs.North, datumPar.PPs.Eath);
 							}
 							else
 							{
-								xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref fitB, ref fitL, ref fitH, datumPar.PPs.North, datumPar.PPs.Eath);
+								xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref fitB, ref fitL, ref fitH, datumPar.PPs.North, datumPar.PPs.Eath);
 							}
-							H = h + Tee0cN8LYOLkIZtHi0((Coord.HFixEnum)q1bOuJYiJEHPEwkLkD(datumPar), datumPar.HPs_JD, fitB, fitL);
+							H = h + HeightFix_JD((Coord.HFixEnum)datumPar.nHFixMode, datumPar.HPs_JD, fitB, fitL);
 						}
 						else
 						{
@@ -206,14 +208,14 @@ namespace QUADATIA.CoordLib
 							{
 								if (datumPar.nVersion < 17)
 								{
-									xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), FN9P7GomrABCWZCJOw(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+									xtoB((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 								}
 								else
 								{
-									xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+									xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 								}
 							}
-							H = h + pvdkqonq8PVl3HgDsM((Coord.HFixEnum)q1bOuJYiJEHPEwkLkD(datumPar), datumPar.HPs, fitX, fitY);
+							H = h + HeightFix((Coord.HFixEnum)datumPar.nHFixMode, datumPar.HPs, fitX, fitY);
 						}
 						if (processingmode != 0)
 						{
@@ -221,37 +223,37 @@ namespace QUADATIA.CoordLib
 						}
 						savedH = H;
 					}
-					else if (iviV2c5bL3HS0vSqe2(datumPar) == 2)
+					else if (datumPar.nHeightMethod == 2)
 					{
-						h += qMedfXX4fBY50kjWsO(datumPar.THPs, planeX, planeY);
+						h += TGOHeightFix(datumPar.THPs, planeX, planeY);
 						H = h;
 					}
 
-					if (iviV2c5bL3HS0vSqe2(datumPar) == 4)
+					if (datumPar.nHeightMethod == 4)
 					{
 						if (datumPar.nVersion < 17)
 						{
-							xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), FN9P7GomrABCWZCJOw(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+							xtoB((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 						}
 						else
 						{
-							xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+							xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 						}
-						h += PGf13R9bvAhWo5ZBus(datumPar.FHPs, B, L);
+						h += FourParHeightFix(datumPar.FHPs, B, L);
 						H = h;
 					}
 
-					var transformType = Mav0GiIBNlduBd4Wlx(datumPar);
+					var transformType = datumPar.eConvertMethod;
 					if (transformType == 1 || transformType == 2 || transformType == 5)
 					{
 						if (datumPar.nVersion < 17)
 						{
-							xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), FN9P7GomrABCWZCJOw(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
-							BtoX(FN9P7GomrABCWZCJOw(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), B, L, h, ref geoX, ref geoY, ref geoZ);
+							xtoB((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+							BtoX(tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, B, L, h, ref geoX, ref geoY, ref geoZ);
 						}
 						else
 						{
-							xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+							xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 							BtoX(datumPar.LEAxis, datumPar.LEOblate, B, L, h, ref geoX, ref geoY, ref geoZ);
 						}
 						if (transformType == 5)
@@ -268,7 +270,7 @@ namespace QUADATIA.CoordLib
 						}
 						if (datumPar.nVersion < 17)
 						{
-							XtoB(FN9P7GomrABCWZCJOw(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), geoX, geoY, geoZ, ref B, ref L, ref H);
+							XtoB(tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, geoX, geoY, geoZ, ref B, ref L, ref H);
 						}
 						else
 						{
@@ -283,13 +285,13 @@ namespace QUADATIA.CoordLib
 					{
 						if (datumPar.nVersion < 17)
 						{
-							xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), FN9P7GomrABCWZCJOw(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+							xtoB((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 						}
 						else
 						{
-							xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+							xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 						}
-						if (coYP3mH4GFAdnCl2a6(datumPar) != 0 && coYP3mH4GFAdnCl2a6(datumPar) != 1 && coYP3mH4GFAdnCl2a6(datumPar) != 2)
+						if (datumPar.nProj != 0 && datumPar.nProj != 1 && datumPar.nProj != 2)
 						{
 							H = h;
 						}
@@ -299,17 +301,17 @@ namespace QUADATIA.CoordLib
 					{
 						if (datumPar.nVersion < 17)
 						{
-							xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), FN9P7GomrABCWZCJOw(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
-							BtoX(FN9P7GomrABCWZCJOw(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[aTsaC5EatBdkcb8wmK(datumPar)]), B, L, H, ref geoX, ref geoY, ref geoZ);
-							XtoB(FN9P7GomrABCWZCJOw(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), geoX, geoY, geoZ, ref B, ref L, ref H);
+							xtoB((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+							BtoX(tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, B, L, H, ref geoX, ref geoY, ref geoZ);
+							XtoB(tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, geoX, geoY, geoZ, ref B, ref L, ref H);
 						}
 						else
 						{
-							xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
+							xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 							BtoX(datumPar.LEAxis, datumPar.LEOblate, B, L, H, ref geoX, ref geoY, ref geoZ);
 							XtoB(datumPar.SEAxis, datumPar.SEOblate, geoX, geoY, geoZ, ref B, ref L, ref H);
 						}
-						if (processingmode == 0 && (iviV2c5bL3HS0vSqe2(datumPar) != 1 || q1bOuJYiJEHPEwkLkD(datumPar) == 0))
+						if (processingmode == 0 && (datumPar.nHeightMethod != 1 || datumPar.nHFixMode == 0))
 						{
 							H = h;
 						}
@@ -319,19 +321,19 @@ namespace QUADATIA.CoordLib
 						double ellipsoidHeight = 0d;
 						if (datumPar.nVersion < 17)
 						{
-							xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), FN9P7GomrABCWZCJOw(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), RkNRmvsOGEchnMjdjW(tempPar.pEllipser[jtWjjULmTc58gZ5r8u(datumPar)]), datumPar.PPs, x, y, h, ref B, ref L, ref ellipsoidHeight, datumPar.PPs.North, datumPar.PPs.Eath);
+							xtoB((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, x, y, h, ref B, ref L, ref ellipsoidHeight, datumPar.PPs.North, datumPar.PPs.Eath);
 						}
 						else
 						{
-							xtoB((Coord.ProjectionEnum)coYP3mH4GFAdnCl2a6(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref ellipsoidHeight, datumPar.PPs.North, datumPar.PPs.Eath);
+							xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref ellipsoidHeight, datumPar.PPs.North, datumPar.PPs.Eath);
 						}
 					}
 				}
 			}
 
-			if (iviV2c5bL3HS0vSqe2(datumPar) == 3 && !(datumPar.UserType > 1) && r3IVrK7xhMJLJ7sAxn(datumPar.pHFixGrid.FilePath, "") && bQih9ZBm5TeWr82XK6(datumPar.pHFixGrid.FilePath))
+			if (datumPar.nHeightMethod == 3 && !(datumPar.UserType > 1) && datumPar.pHFixGrid.FilePath != "" && File.Exists(datumPar.pHFixGrid.FilePath))
 			{
-				double heightCorrection = VyFT4NSs7Yki0jyrER(datumPar.pHFixGrid, B, L);
+				double heightCorrection = GetGridValue(datumPar.pHFixGrid, B, L);
 				H = heightCorrection + h;
 			}
 		}

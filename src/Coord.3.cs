@@ -1,14 +1,4 @@
 using System.IO;
-using QUADATIA.BackSlope;
-using QUADATIA.BlockFourPar;
-using QUADATIA.BlockKP;
-using QUADATIA.Grid;
-using QUADATIA.Mosaic;
-using QUADATIA.Unity;
-using QUADATIA.Structure;
-using QUADATIA.Common;
-using QUADATIA.DAT;
-using QUADATIA.Formula;
 
 namespace QUADATIA.CoordLib
 {
@@ -31,12 +21,12 @@ namespace QUADATIA.CoordLib
 			double ya = 0.0;
 
 			//去除假定坐标
-			if (datumPar.FPType == 1)
+			if (datumPar.nPlaneMethod == 1)
 			{
 				xtox_false(datumPar.FPs, ref x, ref y);
 			}
 
-			if (datumPar.FPType == 7)
+			if (datumPar.nPlaneMethod == 7)
 			{
 				xtox_JD_false(datumPar.FPs, ref x, ref y);
 			}
@@ -58,15 +48,15 @@ namespace QUADATIA.CoordLib
 						ya = y;
 
 						//一维格网使用基准面的中央子午线
-						datumPar.pXYZGrid2.CM = datumPar.CM;
+						datumPar.pXYZGrid2.CM = datumPar.PPs.Lo;
 
-						if (Grid.GridFixXYZ(datumPar.pXYZGrid2, x, y, out FixY, out FixX, out FixH) != -1.0)
+						if (Grid.GridFixXYZ(datumPar.pXYZGrid2, x, y, ref FixY, ref FixX, ref FixH) != -1.0)
 						{
 							xa -= FixX;
 							ya -= FixY;
 						}
 
-						if (Grid.GridFixXYZ(datumPar.pXYZGrid2, xa, ya, out FixY, out FixX, out FixH) != -1.0)
+						if (Grid.GridFixXYZ(datumPar.pXYZGrid2, xa, ya, ref FixY, ref FixX, ref FixH) != -1.0)
 						{
 							x -= FixX;
 							y -= FixY;
@@ -79,25 +69,25 @@ namespace QUADATIA.CoordLib
 			if (datumPar.nVersion < 17)
 			{
 				//将平面转换为B,L
-				xtoB((Coord.ProjectionEnum)datumPar.SEPType,
-					tempPar.pEllipser[datumPar.EID].A84, tempPar.pEllipser[datumPar.EID].E2, datumPar.PPs,
+				xtoB((Coord.ProjectionEnum)datumPar.nProj,
+					tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs,
 					x,
 					y,
 					h,
-					out B, out L, out H,
+					ref B, ref L, ref H,
 					datumPar.PPs.North, datumPar.PPs.Eath);
 			}
 			else
 			{
 				//BLTOXY
-				xtoB((Coord.ProjectionEnum)datumPar.SEPType,
+				xtoB((Coord.ProjectionEnum)datumPar.nProj,
 					datumPar.LEAxis,
 					datumPar.LEOblate,
 					datumPar.PPs,
 					x,
 					y,
 					h,
-					out B, out L, out H,
+					ref B, ref L, ref H,
 					datumPar.PPs.North, datumPar.PPs.Eath);
 			}
 
@@ -105,12 +95,12 @@ namespace QUADATIA.CoordLib
 
 			if (datumPar.nVersion < 17)
 			{
-				BtoX(tempPar.pEllipser[datumPar.EID].A84,
-					tempPar.pEllipser[datumPar.EID].E2,
+				BtoX(tempPar.pEllipser[datumPar.nTargetEllipse].dA,
+					tempPar.pEllipser[datumPar.nTargetEllipse].dF,
 					B,
 					L,
 					H,
-					out X, out Y, out Z);
+					ref X, ref Y, ref Z);
 			}
 			else
 			{
@@ -119,7 +109,7 @@ namespace QUADATIA.CoordLib
 					B,
 					L,
 					H,
-					out X, out Y, out Z);
+					ref X, ref Y, ref Z);
 			}
 		}
 
@@ -141,12 +131,12 @@ namespace QUADATIA.CoordLib
 
 			if (datumPar.nVersion < 17)
 			{
-				XtoB(tempPar.pEllipser[datumPar.EID].A84,
-					tempPar.pEllipser[datumPar.EID].E2,
+				XtoB(tempPar.pEllipser[datumPar.nSourceEllipse].dA,
+					tempPar.pEllipser[datumPar.nSourceEllipse].dF,
 					X84,
 					Y84,
 					Z84,
-					out A, out F, out h);
+					ref A, ref F, ref h);
 			}
 			else
 			{
@@ -155,13 +145,13 @@ namespace QUADATIA.CoordLib
 					X84,
 					Y84,
 					Z84,
-					out A, out F, out h);
+					ref A, ref F, ref h);
 			}
 
-			BLHtoxyh(datumPar, tempPar, A, F, h, out x28, out y28, out h28);
+			BLHtoxyh(datumPar, tempPar, A, F, h, ref x28, ref y28, ref h28);
 
 			//平面Y
-			DeleteReelNumber((Coord.ProjectionEnum)datumPar.SEPType, datumPar.PPs, ref y28);
+			DeleteReelNumber((Coord.ProjectionEnum)datumPar.nProj, datumPar.PPs, ref y28);
 
 			xyh2LocalXYZBLH(datumPar, tempPar, x28, y28, h28, ref B, ref L, ref H, ref X, ref Y, ref Z);
 		}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Algorithm;
-using XYZ = CMathAligorithm.XYZ;
 using System.Windows.Forms;
 
 namespace QUADATIA.CoordLib
@@ -46,7 +45,7 @@ namespace QUADATIA.CoordLib
             for (int i = 0; i < iXYHh.Length; i++)
             {
                 Matrix P = new Matrix(1, 1);
-                P.Assignment(0, 0, 1);
+                P.SetElement(0, 0, 1);
                 A0.Add(P);
             }
 
@@ -62,10 +61,10 @@ namespace QUADATIA.CoordLib
 
                 for (int k = 0; k < iXYHh.Length; k++)
                 {
-                    A4.Assignment(0, 0, 1);
-                    A4.Assignment(0, 1, iXYHh[k].X);
-                    A4.Assignment(0, 2, iXYHh[k].Y);
-                    A5.Assignment(0, 0, (iXYHh[k].Z - iXYHh[k].H) -
+                    A4.SetElement(0, 0, 1);
+                    A4.SetElement(0, 1, iXYHh[k].X);
+                    A4.SetElement(0, 2, iXYHh[k].Y);
+                    A5.SetElement(0, 0, (iXYHh[k].Z - iXYHh[k].H) -
                         (A4[0, 0] * x[0] + A4[0, 1] * x[1] + A4[0, 2] * x[2]));
 
                     sum0 += (A5.Transpose() * A5)[0, 0];
@@ -80,7 +79,7 @@ namespace QUADATIA.CoordLib
                 Matrix uA5 = new Matrix();
                 Matrix uA6 = new Matrix();
                 Matrix uA7 = new Matrix();
-                if (ZA3.Invs(uA5, uA6, uA7, uA7.RowCount))
+                if (ZA3.GInvertUV(uA5, uA6, uA7, uA7.Eps))
                 {
                     Q = uA5;
                 }
@@ -162,7 +161,7 @@ namespace QUADATIA.CoordLib
             for (int i = 0; i < n; i++)
             {
                 Matrix P = new Matrix(1, 1);
-                P.Assignment(0, 0, 1);
+                P.SetElement(0, 0, 1);
                 A0.Add(P);
             }
 
@@ -178,10 +177,10 @@ namespace QUADATIA.CoordLib
 
                 for (int j = 0; j < n; j++)
                 {
-                    A4.Assignment(0, 0, 1);
-                    A4.Assignment(0, 1, ((QUADATIACalusH[])points)[j].X);
-                    A4.Assignment(0, 2, ((QUADATIACalusH[])points)[j].Y);
-                    A5.Assignment(0, 0, ((QUADATIACalusH[])points)[j].Z - ((QUADATIACalusH[])points)[j].H - (A4[0, 0] * x[0] +
+                    A4.SetElement(0, 0, 1);
+                    A4.SetElement(0, 1, ((QUADATIACalusH[])points)[j].X);
+                    A4.SetElement(0, 2, ((QUADATIACalusH[])points)[j].Y);
+                    A5.SetElement(0, 0, ((QUADATIACalusH[])points)[j].Z - ((QUADATIACalusH[])points)[j].H - (A4[0, 0] * x[0] +
                         A4[0, 1] * x[1] + A4[0, 2] * x[2]));
 
                     sum += (A5.Transpose() * A5)[0, 0];
@@ -196,7 +195,7 @@ namespace QUADATIA.CoordLib
                 Matrix uInv = new Matrix();
                 Matrix uM1 = new Matrix();
                 Matrix uM2 = new Matrix();
-                if (A6.Invs(uInv, uM1, uM2, uM2.RowCount))
+                if (A6.GInvertUV(uInv, uM1, uM2, uM2.Eps))
                 {
                     Q = uInv;
                 }
@@ -255,8 +254,32 @@ namespace QUADATIA.CoordLib
         public double A { set; get; }
         public double B { set; get; }
         public double C { set; get; }
+        public double D { set; get; }
+        public double E { set; get; }
+        public double F { set; get; }
         public double X0 { set; get; }
         public double Y0 { set; get; }
+        public int EncryptionPWD { set; get; }
+
+        /// <summary>
+        /// 加密
+        /// </summary>
+        /// <param name="Factor">加密因子</param>
+        public void Encrypt(int Factor)
+        {
+            A *= Factor; B *= Factor; C *= Factor; D *= Factor; E *= Factor; F *= Factor;
+            X0 *= Factor; Y0 *= Factor;
+        }
+
+        /// <summary>
+        /// 解密
+        /// </summary>
+        /// <param name="Factor">解密因子</param>
+        public void Decrypt(int Factor)
+        {
+            A /= Factor; B /= Factor; C /= Factor; D /= Factor; E /= Factor; F /= Factor;
+            X0 /= Factor; Y0 /= Factor;
+        }
     }
 
     /// <summary>

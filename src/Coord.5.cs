@@ -157,21 +157,21 @@ namespace QUADATIA.CoordLib
 						par = ConstantFit(pXYZArray, ref rms, ref sigma, ref D);
 						break;
 					case HFixEnum.Pane:
-						par = PaneFit(pXYZArray, ref rms, ref sigma, ref D);
+						par = GenerateSplineFittingPar(pXYZArray, ref rms, ref sigma, ref D);
 						break;
 					case HFixEnum.Curve:
 						par = CurveFit(pXYZArray, ref rms, ref sigma, ref D);
 						break;
 					case HFixEnum.OneStep:
-						par = OneStepFit(pXYZArray, ref rms, ref sigma, ref D);
+						par = GetHFixParPolyCurve(pXYZArray, ref rms, ref sigma, ref D);
 						break;
 				}
-				if (Algorithm.MathFunc.MathCo.DoubleIsNaN(par.A) ||
-					Algorithm.MathFunc.MathCo.DoubleIsNaN(par.B) ||
-					Algorithm.MathFunc.MathCo.DoubleIsNaN(par.C) ||
-					Algorithm.MathFunc.MathCo.DoubleIsNaN(par.D) ||
-					Algorithm.MathFunc.MathCo.DoubleIsNaN(par.E) ||
-					Algorithm.MathFunc.MathCo.DoubleIsNaN(par.F))
+				if (double.IsNaN(par.A) ||
+					double.IsNaN(par.B) ||
+					double.IsNaN(par.C) ||
+					double.IsNaN(par.D) ||
+					double.IsNaN(par.E) ||
+					double.IsNaN(par.F))
 				{
 					par = new ZHDHFixPar();
 					return false;

@@ -152,10 +152,10 @@ namespace QUADATIA.CoordLib
                         }
                         break;
                     case HFixEnum.Pane:
-                        par = GetPaneHFixPar(pXYZArray, ref sigma0, ref rms, ref D);
+                        par = GenerateSplineFittingPar(pXYZArray, ref sigma0, ref rms, ref D);
                         break;
                     case HFixEnum.Curve:
-                        par = GetCurveHFixPar(pXYZArray, ref sigma0, ref rms, ref D);
+                        par = CurveFit(pXYZArray, ref sigma0, ref rms, ref D);
                         break;
                     default:
                         break;

@@ -1,5 +1,4 @@
 using System;
-using CMathAligorithm;
 
 namespace QUADATIA.CoordLib
 {
@@ -100,7 +99,7 @@ namespace QUADATIA.CoordLib
                 DL[i * 2] = pFourArray[i].DX - pFourArray[i].SX * Math.Cos(a) * f + pFourArray[i].SY * Math.Sin(a) * f;
                 DL[i * 2 + 1] = pFourArray[i].DY - pFourArray[i].SY * Math.Cos(a) * f - pFourArray[i].SX * Math.Sin(a) * f;
             }
-            if (MathQuadatia.CalMat(DA, hang, lie, DL, DATA) != 0)
+            if (LeastSquareSolve(DA, hang, lie, DL, DATA) != 0)
             {
                 fPar.DX = DL[0];
                 fPar.DY = DL[1];

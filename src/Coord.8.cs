@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.CompilerServices;
-using QUADATIA.UtilityPub;
 
 namespace QUADATIA.CoordLib
 {
@@ -189,7 +188,7 @@ namespace QUADATIA.CoordLib
 
                 //提取参数信息
 
-                if (0 != MatrixAlgorithms.OptimalSolution(Left, nNum * 2, 2, Right, TheFinaArray))
+                if (0 != LeastSquareSolve(Left, nNum * 2, 2, Right, TheFinaArray))
                 {
                     kPar.DX = Right[0];
                     kPar.DY = Right[1];
@@ -251,7 +250,7 @@ namespace QUADATIA.CoordLib
                 tSourcePT[j].Z = pOneStepSevenArray[j].h;
             }
 
-            tOneStepSevenPar = new SevenParSolver(tTargetPT, tSourcePT).Solve();
+            GetSevenPar_Bursa(num, tSourcePT, tTargetPT, ref tOneStepSevenPar);
 
             OSSevenPar.DX = tOneStepSevenPar.DX;
             OSSevenPar.DY = tOneStepSevenPar.DY;

@@ -5,8 +5,6 @@ namespace QUADATIA.CoordLib
 {
 	public partial class Coord
 	{
-		public static int helmertformula;
-
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static bool CalcTGOFourPar(object points, int pointCount, ref ZHDTGOFourPar fourPar)
 		{
@@ -93,7 +91,7 @@ namespace QUADATIA.CoordLib
 
 			int rows = count * 2;
 			int columns = 2;
-			if (SolveLeastSquares(design, rows, columns, residual, normal) == 0)
+			if (LeastSquareSolve(design, rows, columns, residual, normal) == 0)
 			{
 				return true;
 			}
@@ -270,7 +268,7 @@ namespace QUADATIA.CoordLib
 					break;
 				}
 				case Coord.ConvertEnum.Onetouch:
-					result = GetSevenPar_Onetouch(pSevenArray, count, nModel, sa, sf, da, df, par, ref sevenPar);
+					result = GetSevenParByFourPar(pSevenArray, count, nModel, sa, sf, da, df, par, ref sevenPar);
 					break;
 			}
 

@@ -61,7 +61,7 @@ namespace QUADATIA.CoordLib
                 {
                     if (!IsMsgBoxShowed)
                     {
-                        MessageBox.Show("<unreadable:108>");
+                        MessageBox.Show("License file expired, please contact the supplier! ");
                         IsMsgBoxShowed = true;
                     }
 
@@ -110,13 +110,13 @@ namespace QUADATIA.CoordLib
                 string gridPath = Application.StartupPath;
 
                 InitGrid(datumPar.pBFixGrid, 4);
-                if (File.Exists(gridPath + "<unreadable:128>" + datumPar.BGridFile))
+                if (File.Exists(gridPath + GetString(128) + datumPar.BGridFile))
                 {
-                    datumPar.pBFixGrid.FilePath = gridPath + "<unreadable:128>" + datumPar.BGridFile;
+                    datumPar.pBFixGrid.FilePath = gridPath + GetString(128) + datumPar.BGridFile;
                 }
-                else if (File.Exists(gridPath + "<unreadable:150>" + datumPar.BGridFile))
+                else if (File.Exists(gridPath + GetString(150) + datumPar.BGridFile))
                 {
-                    datumPar.pBFixGrid.FilePath = gridPath + "<unreadable:150>" + datumPar.BGridFile;
+                    datumPar.pBFixGrid.FilePath = gridPath + GetString(150) + datumPar.BGridFile;
                 }
 
                 double dB = GetGridValue(datumPar.pBFixGrid, inputB, inputL);
@@ -124,13 +124,13 @@ namespace QUADATIA.CoordLib
                 correctedB = inputB - dB;
 
                 InitGrid(datumPar.pLFixGrid, 4);
-                if (File.Exists(gridPath + "<unreadable:128>" + datumPar.LGridFile))
+                if (File.Exists(gridPath + GetString(128) + datumPar.LGridFile))
                 {
-                    datumPar.pLFixGrid.FilePath = gridPath + "<unreadable:128>" + datumPar.LGridFile;
+                    datumPar.pLFixGrid.FilePath = gridPath + GetString(128) + datumPar.LGridFile;
                 }
-                else if (File.Exists(gridPath + "<unreadable:150>" + datumPar.LGridFile))
+                else if (File.Exists(gridPath + GetString(150) + datumPar.LGridFile))
                 {
-                    datumPar.pLFixGrid.FilePath = gridPath + "<unreadable:150>" + datumPar.LGridFile;
+                    datumPar.pLFixGrid.FilePath = gridPath + GetString(150) + datumPar.LGridFile;
                 }
 
                 double dL = GetGridValue(datumPar.pLFixGrid, inputB, inputL);
@@ -391,30 +391,30 @@ namespace QUADATIA.CoordLib
                 string heightGridPath = Application.StartupPath;
                 string extension = datumPar.HGridFile.Substring(datumPar.HGridFile.Length - 3, 3).ToUpper();
 
-                if (extension == "<unreadable:166>")
+                if (extension == GetString(166))
                 {
                     InitGrid(datumPar.pHFixGrid, 1);
                 }
-                else if (extension == "<unreadable:176>")
+                else if (extension == GetString(176))
                 {
                     InitGrid(datumPar.pHFixGrid, 2);
                 }
-                else if (extension == "<unreadable:186>")
+                else if (extension == GetString(186))
                 {
                     InitGrid(datumPar.pHFixGrid, 3);
                 }
-                else if (extension == "<unreadable:196>")
+                else if (extension == GetString(196))
                 {
                     InitGrid(datumPar.pHFixGrid, 4);
                 }
 
-                if (File.Exists(heightGridPath + "<unreadable:128>" + datumPar.HGridFile))
+                if (File.Exists(heightGridPath + GetString(128) + datumPar.HGridFile))
                 {
-                    datumPar.pHFixGrid.FilePath = heightGridPath + "<unreadable:128>" + datumPar.HGridFile;
+                    datumPar.pHFixGrid.FilePath = heightGridPath + GetString(128) + datumPar.HGridFile;
                 }
-                else if (File.Exists(heightGridPath + "<unreadable:150>" + datumPar.HGridFile))
+                else if (File.Exists(heightGridPath + GetString(150) + datumPar.HGridFile))
                 {
-                    datumPar.pHFixGrid.FilePath = heightGridPath + "<unreadable:150>" + datumPar.HGridFile;
+                    datumPar.pHFixGrid.FilePath = heightGridPath + GetString(150) + datumPar.HGridFile;
                 }
 
                 if (File.Exists(datumPar.pHFixGrid.FilePath))

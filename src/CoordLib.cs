@@ -4,8 +4,6 @@ using QUADATIA.CoordLib;
 using System.Runtime.CompilerServices;
 using System.IO;
 
-using CMathAligorithm;
-
 namespace QUADATIA.CoordLib
 {
     /// <summary>
@@ -87,9 +85,9 @@ namespace QUADATIA.CoordLib
             if (datumPar.IsEnableBGrid != 0 && datumPar.IsEnableLGrid != 0
                 && datumPar.BGridFile != "" && datumPar.LGridFile != "")
             {
-                string currentDir = GetCurrentDir();
+                string currentDir = Application.StartupPath;
 
-                SetGridFileType(datumPar.pBFixGrid, 4);
+                InitGrid(datumPar.pBFixGrid, 4);
                 if (File.Exists(currentDir + GetString(128) + datumPar.BGridFile))
                 {
                     datumPar.pBFixGrid.FilePath = currentDir + GetString(128) + datumPar.BGridFile;
@@ -98,11 +96,11 @@ namespace QUADATIA.CoordLib
                 {
                     datumPar.pBFixGrid.FilePath = currentDir + GetString(150) + datumPar.BGridFile;
                 }
-                double dB = GridInterpolate(datumPar.pBFixGrid, gridB, gridL);
+                double dB = GetGridValue(datumPar.pBFixGrid, gridB, gridL);
                 dB = dB / 10000 / 3600 / 180 * Math.PI;
                 correctedB = gridB - dB;
 
-                SetGridFileType(datumPar.pLFixGrid, 4);
+                InitGrid(datumPar.pLFixGrid, 4);
                 if (File.Exists(currentDir + GetString(128) + datumPar.LGridFile))
                 {
                     datumPar.pLFixGrid.FilePath = currentDir + GetString(128) + datumPar.LGridFile;
@@ -111,18 +109,18 @@ namespace QUADATIA.CoordLib
                 {
                     datumPar.pLFixGrid.FilePath = currentDir + GetString(150) + datumPar.LGridFile;
                 }
-                double dL = GridInterpolate(datumPar.pLFixGrid, gridB, gridL);
+                double dL = GetGridValue(datumPar.pLFixGrid, gridB, gridL);
                 dL = dL / 10000 / 3600 / 180 * Math.PI;
                 correctedL = gridL - dL;
 
                 if (datumPar.nVersion < 17)
                 {
-                    Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), GetSemiMajorAxis(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]),
+                    Btox((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF,
                         datumPar.PPs, correctedB, correctedL, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                 }
                 else
                 {
-                    Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, correctedB, correctedL,
+                    Btox((Coord.ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, correctedB, correctedL,
                         ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                 }
 
@@ -131,29 +129,29 @@ namespace QUADATIA.CoordLib
 
             if (datumPar.nVersion < 17)
             {
-                Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), GetSemiMajorAxis(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]),
+                Btox((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF,
                     datumPar.PPs, B, L, ref h, ref srcX, ref srcY, datumPar.PPs.North, datumPar.PPs.Eath);
             }
             else
             {
-                Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L,
+                Btox((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L,
                     ref h, ref srcX, ref srcY, datumPar.PPs.North, datumPar.PPs.Eath);
             }
 
             if (!usedBLGrid)
             {
-                int convertType = GetConvertType(datumPar);
+                int convertType = datumPar.eConvertMethod;
 
                 if (convertType == 3)
                 {
                     if (datumPar.nVersion < 17)
                     {
-                        Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), GetSemiMajorAxis(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]),
+                        Btox((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF,
                             datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                     }
                     else
                     {
-                        Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L,
+                        Btox((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L,
                             ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                     }
                     h = H;
@@ -167,12 +165,12 @@ namespace QUADATIA.CoordLib
 
                     if (datumPar.nVersion < 17)
                     {
-                        Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), GetSemiMajorAxis(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]),
+                        Btox((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF,
                             datumPar.PPs, B, L, ref projH, ref projX, ref projY, datumPar.PPs.North, datumPar.PPs.Eath);
                     }
                     else
                     {
-                        Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L,
+                        Btox((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L,
                             ref projH, ref projX, ref projY, datumPar.PPs.North, datumPar.PPs.Eath);
                     }
 
@@ -180,7 +178,7 @@ namespace QUADATIA.CoordLib
                     {
                         if (datumPar.nVersion < 17)
                         {
-                            BtoX(GetSemiMajorAxis(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]),
+                            BtoX(tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF,
                                 B, L, H, ref spaceX, ref spaceY, ref spaceZ);
                         }
                         else
@@ -192,7 +190,7 @@ namespace QUADATIA.CoordLib
 
                         if (datumPar.nVersion < 17)
                         {
-                            XtoB(GetSemiMajorAxis(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]),
+                            XtoB(tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF,
                                 spaceX, spaceY, spaceZ, ref B, ref L, ref H);
                         }
                         else
@@ -205,12 +203,12 @@ namespace QUADATIA.CoordLib
 
                         if (datumPar.nVersion < 17)
                         {
-                            Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), GetSemiMajorAxis(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]),
+                            Btox((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF,
                                 datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                         }
                         else
                         {
-                            Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L,
+                            Btox((Coord.ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L,
                                 ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                         }
 
@@ -227,12 +225,12 @@ namespace QUADATIA.CoordLib
 
                         if (datumPar.nVersion < 17)
                         {
-                            Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), GetSemiMajorAxis(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]),
+                            Btox((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF,
                                 datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                         }
                         else
                         {
-                            Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L,
+                            Btox((Coord.ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L,
                                 ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                         }
 
@@ -259,7 +257,7 @@ namespace QUADATIA.CoordLib
 
                         if (datumPar.nVersion < 17)
                         {
-                            BtoX(GetSemiMajorAxis(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]),
+                            BtoX(tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF,
                                 B, L, H, ref spaceX, ref spaceY, ref spaceZ);
                         }
                         else
@@ -271,7 +269,7 @@ namespace QUADATIA.CoordLib
 
                         if (datumPar.nVersion < 17)
                         {
-                            XtoB(GetSemiMajorAxis(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]),
+                            XtoB(tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF,
                                 spaceX, spaceY, spaceZ, ref B, ref L, ref H);
                         }
                         else
@@ -284,12 +282,12 @@ namespace QUADATIA.CoordLib
 
                         if (datumPar.nVersion < 17)
                         {
-                            Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), GetSemiMajorAxis(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetLocalEllipsoidIndex(datumPar)]),
+                            Btox((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF,
                                 datumPar.PPs, B, L, ref h, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                         }
                         else
                         {
-                            Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L,
+                            Btox((Coord.ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L,
                                 ref h, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                         }
 
@@ -302,12 +300,12 @@ namespace QUADATIA.CoordLib
                     {
                         if (datumPar.nVersion < 17)
                         {
-                            Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), GetSemiMajorAxis(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]), GetOblate(tempPar.pEllipser[GetSourceEllipsoidIndex(datumPar)]),
+                            Btox((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF,
                                 datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                         }
                         else
                         {
-                            Btox((Coord.ProjectionEnum)GetProjectionType(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L,
+                            Btox((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L,
                                 ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                         }
                         h = H;
@@ -315,7 +313,7 @@ namespace QUADATIA.CoordLib
                     }
 
                     // 平面拟合
-                    int planeFitType = GetPlaneFitType(datumPar);
+                    int planeFitType = datumPar.nPlaneMethod;
                     if (planeFitType == 1)
                     {
                         if (processingmode == 1)
@@ -355,12 +353,12 @@ namespace QUADATIA.CoordLib
                         Free_xtox(datumPar.FFPs, ref x, ref y);
                     }
                     else if (planeFitType == 3
-                        && GetXYGridFileName(datumPar) != null
+                        && datumPar.XYGridFile != null
                         && File.Exists(datumPar.pXYGrid.FilePath))
                     {
                         double dX = 0;
                         double dY = 0;
-                        SetGridFileType(datumPar.pXYGrid, GetXYGridType(datumPar));
+                        InitGrid(datumPar.pXYGrid, datumPar.nGridType);
                         if (Grid.GridFixXY(datumPar.pXYGrid, x, y, ref dY, ref dX) != -1)
                         {
                             x = x + dX;
@@ -369,30 +367,30 @@ namespace QUADATIA.CoordLib
                     }
 
                     // 高程拟合
-                    int heightFitType = GetHeightFitType(datumPar);
-                    if (heightFitType == 1 && GetHFixType(datumPar) != 0)
+                    int heightFitType = datumPar.nHeightMethod;
+                    if (heightFitType == 1 && datumPar.nHFixMode != 0)
                     {
                         if (processingmode == 0)
                         {
                             h = inputH;
-                            if (GetHFixType(datumPar) == 5)
+                            if (datumPar.nHFixMode == 5)
                             {
-                                h = h - HeightFixJD((Coord.HFixEnum)GetHFixType(datumPar), datumPar.HPs_JD, B, L);
+                                h = h - HeightFix_JD((Coord.HFixEnum)datumPar.nHFixMode, datumPar.HPs_JD, B, L);
                             }
                             else
                             {
-                                h = h - HeightFix((Coord.HFixEnum)GetHFixType(datumPar), datumPar.HPs, srcX, srcY);
+                                h = h - HeightFix((Coord.HFixEnum)datumPar.nHFixMode, datumPar.HPs, srcX, srcY);
                             }
                         }
                         else
                         {
-                            if (GetHFixType(datumPar) == 5)
+                            if (datumPar.nHFixMode == 5)
                             {
-                                h = h - HeightFixJD((Coord.HFixEnum)GetHFixType(datumPar), datumPar.HPs_JD, B, L);
+                                h = h - HeightFix_JD((Coord.HFixEnum)datumPar.nHFixMode, datumPar.HPs_JD, B, L);
                             }
                             else
                             {
-                                h = h - HeightFix((Coord.HFixEnum)GetHFixType(datumPar), datumPar.HPs, x, y);
+                                h = h - HeightFix((Coord.HFixEnum)datumPar.nHFixMode, datumPar.HPs, x, y);
                             }
                         }
                     }
@@ -402,7 +400,7 @@ namespace QUADATIA.CoordLib
                     }
                     else if (heightFitType == 4)
                     {
-                        h = h - FreeHeightFix(datumPar.FHPs, B, L);
+                        h = h - FourParHeightFix(datumPar.FHPs, B, L);
                     }
                 }
             }
@@ -413,7 +411,7 @@ namespace QUADATIA.CoordLib
                 && File.Exists(datumPar.pXYGrid2.FilePath))
             {
                 double dX_grid = 0, dY_grid = 0;
-                SetGridFileType(datumPar.pXYGrid2, GetXYGridType(datumPar));
+                InitGrid(datumPar.pXYGrid2, datumPar.nGridType);
                 if (Grid.GridFixXY(datumPar.pXYGrid2, x, y, ref dY_grid, ref dX_grid) != -1)
                 {
                     x = x + dX_grid;
@@ -422,29 +420,29 @@ namespace QUADATIA.CoordLib
             }
 
             // 高程格网改正
-            if (GetHeightFitType(datumPar) == 3 && datumPar.UserType <= 1)
+            if (datumPar.nHeightMethod == 3 && datumPar.UserType <= 1)
             {
-                string hGridFile = GetHGridFileName(datumPar);
+                string hGridFile = datumPar.HGridFile;
                 if (hGridFile != "" && hGridFile.Length > 3)
                 {
-                    string currentDir = GetCurrentDir();
+                    string currentDir = Application.StartupPath;
                     string extension = hGridFile.Substring(hGridFile.Length - 3, 3).ToUpper();
 
                     if (extension == GetString(166))
                     {
-                        SetGridFileType(datumPar.pHFixGrid, 1);
+                        InitGrid(datumPar.pHFixGrid, 1);
                     }
                     else if (extension == GetString(176))
                     {
-                        SetGridFileType(datumPar.pHFixGrid, 2);
+                        InitGrid(datumPar.pHFixGrid, 2);
                     }
                     else if (extension == GetString(186))
                     {
-                        SetGridFileType(datumPar.pHFixGrid, 3);
+                        InitGrid(datumPar.pHFixGrid, 3);
                     }
                     else if (extension == GetString(196))
                     {
-                        SetGridFileType(datumPar.pHFixGrid, 4);
+                        InitGrid(datumPar.pHFixGrid, 4);
                     }
 
                     if (File.Exists(currentDir + GetString(128) + hGridFile))
@@ -456,7 +454,7 @@ namespace QUADATIA.CoordLib
                         datumPar.pHFixGrid.FilePath = currentDir + GetString(150) + hGridFile;
                     }
 
-                    hGridValue = GridInterpolate(datumPar.pHFixGrid, gridB, gridL);
+                    hGridValue = GetGridValue(datumPar.pHFixGrid, gridB, gridL);
                     h = inputH - hGridValue;
                 }
             }

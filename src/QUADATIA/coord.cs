@@ -65,7 +65,7 @@ namespace QUADATIA
                     {
                         if (!IsMsgBoxShowed)
                         {
-                            MessageBox.Show("");
+                            MessageBox.Show("License file expired, please contact the supplier! ");
                             IsMsgBoxShowed = true;
                         }
 
@@ -95,50 +95,50 @@ namespace QUADATIA
                 {
                     fullpath = Application.StartupPath;
 
-                    SetGridType(datumPar.pBFixGrid, 4);
-                    if (File.Exists(fullpath + "" + datumPar.BGridFile))
-                        datumPar.pBFixGrid.FilePath = fullpath + "" + datumPar.BGridFile;
-                    else if (File.Exists(fullpath + "" + datumPar.BGridFile))
-                        datumPar.pBFixGrid.FilePath = fullpath + "" + datumPar.BGridFile;
+                    InitGrid(datumPar.pBFixGrid, 4);
+                    if (File.Exists(fullpath + GetString(128) + datumPar.BGridFile))
+                        datumPar.pBFixGrid.FilePath = fullpath + GetString(128) + datumPar.BGridFile;
+                    else if (File.Exists(fullpath + GetString(150) + datumPar.BGridFile))
+                        datumPar.pBFixGrid.FilePath = fullpath + GetString(150) + datumPar.BGridFile;
 
-                    dB = GridInterpolate(datumPar.pBFixGrid, B0, L0);
+                    dB = GetGridValue(datumPar.pBFixGrid, B0, L0);
                     dB = dB / 10000 / 3600 / 180 * Math.PI;
                     B54 = B0 - dB;
 
-                    SetGridType(datumPar.pLFixGrid, 4);
-                    if (File.Exists(fullpath + "" + datumPar.LGridFile))
-                        datumPar.pLFixGrid.FilePath = fullpath + "" + datumPar.LGridFile;
-                    else if (File.Exists(fullpath + "" + datumPar.LGridFile))
-                        datumPar.pLFixGrid.FilePath = fullpath + "" + datumPar.LGridFile;
+                    InitGrid(datumPar.pLFixGrid, 4);
+                    if (File.Exists(fullpath + GetString(128) + datumPar.LGridFile))
+                        datumPar.pLFixGrid.FilePath = fullpath + GetString(128) + datumPar.LGridFile;
+                    else if (File.Exists(fullpath + GetString(150) + datumPar.LGridFile))
+                        datumPar.pLFixGrid.FilePath = fullpath + GetString(150) + datumPar.LGridFile;
 
-                    dL = GridInterpolate(datumPar.pLFixGrid, B0, L0);
+                    dL = GetGridValue(datumPar.pLFixGrid, B0, L0);
                     dL = dL / 10000 / 3600 / 180 * Math.PI;
                     L54 = L0 - dL;
 
                     if (datumPar.nVersion >= 17)
-                        Btox((ProjectionEnum)GetProjType(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B54, L54, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                        Btox((ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B54, L54, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                     else
-                        Btox((ProjectionEnum)GetProjType(datumPar), tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].a, tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].rf, datumPar.PPs, B54, L54, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                        Btox((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, B54, L54, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
 
                     BLGridFixed = true;
                 }
 
                 if (datumPar.nVersion >= 17)
-                    Btox((ProjectionEnum)GetProjType(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L, ref h, ref xSE, ref ySE, datumPar.PPs.North, datumPar.PPs.Eath);
+                    Btox((ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L, ref h, ref xSE, ref ySE, datumPar.PPs.North, datumPar.PPs.Eath);
                 else
-                    Btox((ProjectionEnum)GetProjType(datumPar), tempPar.pEllipser[GetEllipseIndex(datumPar)].a, tempPar.pEllipser[GetEllipseIndex(datumPar)].rf, datumPar.PPs, B, L, ref h, ref xSE, ref ySE, datumPar.PPs.North, datumPar.PPs.Eath);
+                    Btox((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, B, L, ref h, ref xSE, ref ySE, datumPar.PPs.North, datumPar.PPs.Eath);
 
                 if (!BLGridFixed)
                 {
-                    if (GetConvertMethod(datumPar) == 3)
+                    if (datumPar.eConvertMethod == 3)
                     {
                         if (datumPar.nVersion >= 17)
-                            Btox((ProjectionEnum)GetProjType(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                            Btox((ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                         else
-                            Btox((ProjectionEnum)GetProjType(datumPar), tempPar.pEllipser[GetEllipseIndex(datumPar)].a, tempPar.pEllipser[GetEllipseIndex(datumPar)].rf, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                            Btox((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
 
                         h = H;
-                        XtoX((ConvertEnum)GetConvertMethod(datumPar), datumPar.SPs, ref x, ref y, ref h);
+                        XtoX((ConvertEnum)datumPar.eConvertMethod, datumPar.SPs, ref x, ref y, ref h);
                     }
                     else
                     {
@@ -146,37 +146,37 @@ namespace QUADATIA
                         xTemp = 0;
                         yTemp = 0;
                         if (datumPar.nVersion >= 17)
-                            Btox((ProjectionEnum)GetProjType(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L, ref hTemp, ref xTemp, ref yTemp, datumPar.PPs.North, datumPar.PPs.Eath);
+                            Btox((ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L, ref hTemp, ref xTemp, ref yTemp, datumPar.PPs.North, datumPar.PPs.Eath);
                         else
-                            Btox((ProjectionEnum)GetProjType(datumPar), tempPar.pEllipser[GetEllipseIndex(datumPar)].a, tempPar.pEllipser[GetEllipseIndex(datumPar)].rf, datumPar.PPs, B, L, ref hTemp, ref xTemp, ref yTemp, datumPar.PPs.North, datumPar.PPs.Eath);
+                            Btox((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, B, L, ref hTemp, ref xTemp, ref yTemp, datumPar.PPs.North, datumPar.PPs.Eath);
 
-                        if (GetConvertMethod(datumPar) == 1 || GetConvertMethod(datumPar) == 2 || GetConvertMethod(datumPar) == 5)
+                        if (datumPar.eConvertMethod == 1 || datumPar.eConvertMethod == 2 || datumPar.eConvertMethod == 5)
                         {
                             if (datumPar.nVersion >= 17)
                                 BtoX(datumPar.SEAxis, datumPar.SEOblate, B, L, H, ref S00, ref S01, ref S02);
                             else
-                                BtoX(tempPar.pEllipser[GetEllipseIndex(datumPar)].a, tempPar.pEllipser[GetEllipseIndex(datumPar)].rf, B, L, H, ref S00, ref S01, ref S02);
+                                BtoX(tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, B, L, H, ref S00, ref S01, ref S02);
 
-                            XtoX((ConvertEnum)GetConvertMethod(datumPar), datumPar.SPs, ref S00, ref S01, ref S02);
+                            XtoX((ConvertEnum)datumPar.eConvertMethod, datumPar.SPs, ref S00, ref S01, ref S02);
 
                             if (datumPar.nVersion >= 17)
                                 XtoB(datumPar.LEAxis, datumPar.LEOblate, S00, S01, S02, ref B, ref L, ref H);
                             else
-                                XtoB(tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].a, tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].rf, S00, S01, S02, ref B, ref L, ref H);
+                                XtoB(tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, S00, S01, S02, ref B, ref L, ref H);
 
                             B54 = B;
                             L54 = L;
                             h = H;
 
                             if (datumPar.nVersion >= 17)
-                                Btox((ProjectionEnum)GetProjType(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                                Btox((ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                             else
-                                Btox((ProjectionEnum)GetProjType(datumPar), tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].a, tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].rf, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                                Btox((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
 
                             if (datumPar.UserType >= 3)
                                 h = 0;
                         }
-                        else if (GetConvertMethod(datumPar) == 4)
+                        else if (datumPar.eConvertMethod == 4)
                         {
                             Malaysian.CalPolyRegForward(ref B, ref L, ref H, datumPar.PolyRegression);
                             B54 = B;
@@ -184,9 +184,9 @@ namespace QUADATIA
                             h = H;
 
                             if (datumPar.nVersion >= 17)
-                                Btox((ProjectionEnum)GetProjType(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                                Btox((ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                             else
-                                Btox((ProjectionEnum)GetProjType(datumPar), tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].a, tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].rf, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                                Btox((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
 
                             if (datumPar.UserType >= 3)
                                 h = 0;
@@ -207,23 +207,23 @@ namespace QUADATIA
                             if (datumPar.nVersion >= 17)
                                 BtoX(datumPar.SEAxis, datumPar.SEOblate, B, L, H, ref S00, ref S01, ref S02);
                             else
-                                BtoX(tempPar.pEllipser[GetEllipseIndex(datumPar)].a, tempPar.pEllipser[GetEllipseIndex(datumPar)].rf, B, L, H, ref S00, ref S01, ref S02);
+                                BtoX(tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, B, L, H, ref S00, ref S01, ref S02);
 
                             XtoX(ConvertEnum.Bursa, pars, ref S00, ref S01, ref S02);
 
                             if (datumPar.nVersion >= 17)
                                 XtoB(datumPar.LEAxis, datumPar.LEOblate, S00, S01, S02, ref B, ref L, ref H);
                             else
-                                XtoB(tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].a, tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].rf, S00, S01, S02, ref B, ref L, ref H);
+                                XtoB(tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, S00, S01, S02, ref B, ref L, ref H);
 
                             B54 = B;
                             L54 = L;
                             h = H;
 
                             if (datumPar.nVersion >= 17)
-                                Btox((ProjectionEnum)GetProjType(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L, ref h, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                                Btox((ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B, L, ref h, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                             else
-                                Btox((ProjectionEnum)GetProjType(datumPar), tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].a, tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].rf, datumPar.PPs, B, L, ref h, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                                Btox((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, B, L, ref h, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
 
                             if (datumPar.UserType >= 3)
                                 h = 0;
@@ -231,19 +231,19 @@ namespace QUADATIA
                         else
                         {
                             if (datumPar.nVersion >= 17)
-                                Btox((ProjectionEnum)GetProjType(datumPar), datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                                Btox((ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                             else
-                                Btox((ProjectionEnum)GetProjType(datumPar), tempPar.pEllipser[GetEllipseIndex(datumPar)].a, tempPar.pEllipser[GetEllipseIndex(datumPar)].rf, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
+                                Btox((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, B, L, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
 
                             h = H;
                         }
 
                         //平面转换
-                        if (GetPlaneConvertMethod(datumPar) != 0)
+                        if (datumPar.nPlaneMethod != 0)
                         {
-                            if (GetPlaneConvertMethod(datumPar) == 1)
+                            if (datumPar.nPlaneMethod == 1)
                             {
-                                if (processingmode != 1 && GetConvertMethod(datumPar) == 0)
+                                if (processingmode != 1 && datumPar.eConvertMethod == 0)
                                 {
                                     xtox(datumPar.FPs, ref xTemp, ref yTemp);
                                     x = xTemp;
@@ -253,9 +253,9 @@ namespace QUADATIA
                                     xtox(datumPar.FPs, ref x, ref y);
                             }
 
-                            if (GetPlaneConvertMethod(datumPar) == 7)
+                            if (datumPar.nPlaneMethod == 7)
                             {
-                                if (processingmode != 1 && GetConvertMethod(datumPar) == 0)
+                                if (processingmode != 1 && datumPar.eConvertMethod == 0)
                                 {
                                     xtox_JD(datumPar.FPs, ref xTemp, ref yTemp);
                                     x = xTemp;
@@ -265,28 +265,28 @@ namespace QUADATIA
                                     xtox_JD(datumPar.FPs, ref x, ref y);
                             }
 
-                            if (GetPlaneConvertMethod(datumPar) == 5)
+                            if (datumPar.nPlaneMethod == 5)
                             {
                                 Malaysian.CalPolyFitForward(ref x, ref y, datumPar.PolyFit);
                             }
-                            else if (GetPlaneConvertMethod(datumPar) == 2)
+                            else if (datumPar.nPlaneMethod == 2)
                             {
                                 TGO_xtox(datumPar.TFPs, ref x, ref y);
                             }
-                            else if (GetPlaneConvertMethod(datumPar) == 4)
+                            else if (datumPar.nPlaneMethod == 4)
                             {
                                 Free_xtox(datumPar.FFPs, ref x, ref y);
                             }
 
-                            if (GetPlaneConvertMethod(datumPar) == 6)
+                            if (datumPar.nPlaneMethod == 6)
                             {
                                 xtox_LGOOneStep(datumPar.KPs, ref x, ref y);
                             }
-                            else if (GetPlaneConvertMethod(datumPar) == 3 && datumPar.pXYGrid != null && File.Exists(datumPar.pXYGrid.FilePath))
+                            else if (datumPar.nPlaneMethod == 3 && datumPar.pXYGrid != null && File.Exists(datumPar.pXYGrid.FilePath))
                             {
                                 dx = 0;
                                 dy = 0;
-                                SetGridType(datumPar.pXYGrid, GetGridFixMode(datumPar));
+                                InitGrid(datumPar.pXYGrid, datumPar.nGridType);
                                 if (Grid.GridFixXY(datumPar.pXYGrid, x, y, ref dy, ref dx) != -1) //格网改正量
                                 {
                                     x = x + dx;
@@ -296,43 +296,43 @@ namespace QUADATIA
 
                             hRes = 0;
                             if (datumPar.nVersion >= 17)
-                                xtoB((ProjectionEnum)GetProjType(datumPar), datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B54, ref L54, ref hRes, datumPar.PPs.North, datumPar.PPs.Eath);
+                                xtoB((ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B54, ref L54, ref hRes, datumPar.PPs.North, datumPar.PPs.Eath);
                             else
-                                xtoB((ProjectionEnum)GetProjType(datumPar), tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].a, tempPar.pEllipser[GetLocalEllipseIndex(datumPar)].rf, datumPar.PPs, x, y, h, ref B54, ref L54, ref hRes, datumPar.PPs.North, datumPar.PPs.Eath);
+                                xtoB((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, x, y, h, ref B54, ref L54, ref hRes, datumPar.PPs.North, datumPar.PPs.Eath);
                         }
 
                         //高程拟合
-                        if (GetHeightFitMethod(datumPar) == 1 && GetHFixType(datumPar) != 0)
+                        if (datumPar.nHeightMethod == 1 && datumPar.nHFixMode != 0)
                         {
                             if (processingmode == 0)
                             {
                                 h = H0;
-                                if (GetHFixType(datumPar) == 3)
+                                if (datumPar.nHFixMode == 3)
                                 {
                                     xRound = Math.Round(xSE, 4);
                                     yRound = Math.Round(ySE, 4);
-                                    h = h - GetHeightAnomaly((HFixEnum)GetHFixType(datumPar), datumPar.HPs, xRound, yRound);
+                                    h = h - HeightFix((HFixEnum)datumPar.nHFixMode, datumPar.HPs, xRound, yRound);
                                 }
-                                else if (GetHFixType(datumPar) == 5)
-                                    h = h - GetHeightAnomalyJD((HFixEnum)GetHFixType(datumPar), datumPar.HPs_JD, B, L);
+                                else if (datumPar.nHFixMode == 5)
+                                    h = h - HeightFix_JD((HFixEnum)datumPar.nHFixMode, datumPar.HPs_JD, B, L);
                                 else
-                                    h = h - GetHeightAnomaly((HFixEnum)GetHFixType(datumPar), datumPar.HPs, xSE, ySE);
+                                    h = h - HeightFix((HFixEnum)datumPar.nHFixMode, datumPar.HPs, xSE, ySE);
                             }
                             else
                             {
-                                if (GetHFixType(datumPar) == 5)
-                                    h = h - GetHeightAnomalyJD((HFixEnum)GetHFixType(datumPar), datumPar.HPs_JD, B, L);
+                                if (datumPar.nHFixMode == 5)
+                                    h = h - HeightFix_JD((HFixEnum)datumPar.nHFixMode, datumPar.HPs_JD, B, L);
                                 else
-                                    h = h - GetHeightAnomaly((HFixEnum)GetHFixType(datumPar), datumPar.HPs, x, y);
+                                    h = h - HeightFix((HFixEnum)datumPar.nHFixMode, datumPar.HPs, x, y);
                             }
                         }
-                        else if (GetHeightFitMethod(datumPar) == 2)
+                        else if (datumPar.nHeightMethod == 2)
                         {
-                            h = h - CalcTHPsHeight(datumPar.THPs, x, y);
+                            h = h - TGOHeightFix(datumPar.THPs, x, y);
                         }
-                        else if (GetHeightFitMethod(datumPar) == 4)
+                        else if (datumPar.nHeightMethod == 4)
                         {
-                            h = h - CalcFHPsHeight(datumPar.FHPs, B, L);
+                            h = h - FourParHeightFix(datumPar.FHPs, B, L);
                         }
                     }
                 }
@@ -340,12 +340,12 @@ namespace QUADATIA
                 if (datumPar.IsEnable2ndXYGrid != 0 && datumPar.XYGridFile2 != "")
                 {
                     fullpath = Application.StartupPath;
-                    datumPar.pXYGrid2.FilePath = fullpath + "" + datumPar.XYGridFile2;
+                    datumPar.pXYGrid2.FilePath = fullpath + GetString(128) + datumPar.XYGridFile2;
                     if (File.Exists(datumPar.pXYGrid2.FilePath))
                     {
                         Ax = 0;
                         Ay = 0;
-                        SetGridType(datumPar.pXYGrid2, GetGridFixMode(datumPar));
+                        InitGrid(datumPar.pXYGrid2, datumPar.nGridType);
                         if (Grid.GridFixXY(datumPar.pXYGrid2, x, y, ref Ay, ref Ax) != -1) //格网二改正量
                         {
                             x = x + Ax;
@@ -357,13 +357,13 @@ namespace QUADATIA
                 if (datumPar.IsEnable2ndXYZGrid != 0 && datumPar.XYZGridFile2 != "")
                 {
                     fullpath = Application.StartupPath;
-                    datumPar.pXYZGrid2.FilePath = fullpath + "" + datumPar.XYZGridFile2;
+                    datumPar.pXYZGrid2.FilePath = fullpath + GetString(128) + datumPar.XYZGridFile2;
                     if (File.Exists(datumPar.pXYZGrid2.FilePath))
                     {
                         dXH = 0;
                         dYH = 0;
                         dHH = 0;
-                        SetGridType(datumPar.pXYZGrid2, GetGridFixMode(datumPar));
+                        InitGrid(datumPar.pXYZGrid2, datumPar.nGridType);
                         xRound = Math.Round(x, 4);
                         yRound = Math.Round(y, 4);
                         if (Grid.GridFixXYZ(datumPar.pXYZGrid2, xRound, yRound, ref dYH, ref dXH, ref dHH) != -1) //XYZ格网改正量
@@ -376,33 +376,33 @@ namespace QUADATIA
                 }
 
                 //高程格网改正
-                if (GetHeightFitMethod(datumPar) == 3 && datumPar.UserType <= 1 && GetHGridFile(datumPar) != "" && GetHGridFile(datumPar).Length > 4 && GetHGridFile(datumPar).IndexOf('.') > 0)
+                if (datumPar.nHeightMethod == 3 && datumPar.UserType <= 1 && datumPar.HGridFile != "" && datumPar.HGridFile.Length > 4 && datumPar.HGridFile.IndexOf('.') > 0)
                 {
                     fullpath = Application.StartupPath;
-                    ext = GetHGridFile(datumPar).Substring(GetHGridFile(datumPar).Length - 3, 3).ToLower();
+                    ext = datumPar.HGridFile.Substring(datumPar.HGridFile.Length - 3, 3).ToUpper();
 
-                    if (ext == "")
-                        SetGridType(datumPar.pHFixGrid, 1);
-                    else if (ext == "")
-                        SetGridType(datumPar.pHFixGrid, 2);
-                    else if (ext == "")
-                        SetGridType(datumPar.pHFixGrid, 3);
-                    else if (ext == "")
-                        SetGridType(datumPar.pHFixGrid, 4);
+                    if (ext == GetString(166))
+                        InitGrid(datumPar.pHFixGrid, 1);
+                    else if (ext == GetString(176))
+                        InitGrid(datumPar.pHFixGrid, 2);
+                    else if (ext == GetString(186))
+                        InitGrid(datumPar.pHFixGrid, 3);
+                    else if (ext == GetString(196))
+                        InitGrid(datumPar.pHFixGrid, 4);
 
-                    if (File.Exists(fullpath + "" + GetHGridFile(datumPar)))
-                        datumPar.pHFixGrid.FilePath = fullpath + "" + GetHGridFile(datumPar);
-                    else if (File.Exists(fullpath + "" + GetHGridFile(datumPar)))
-                        datumPar.pHFixGrid.FilePath = fullpath + "" + GetHGridFile(datumPar);
+                    if (File.Exists(fullpath + GetString(128) + datumPar.HGridFile))
+                        datumPar.pHFixGrid.FilePath = fullpath + GetString(128) + datumPar.HGridFile;
+                    else if (File.Exists(fullpath + GetString(150) + datumPar.HGridFile))
+                        datumPar.pHFixGrid.FilePath = fullpath + GetString(150) + datumPar.HGridFile;
 
                     if (File.Exists(datumPar.pHFixGrid.FilePath))
                     {
-                        dHGrid = GridInterpolate(datumPar.pHFixGrid, B0, L0);
+                        dHGrid = GetGridValue(datumPar.pHFixGrid, B0, L0);
                         h = H0 - dHGrid;
                     }
                 }
 
-                AddReelNumber((ProjectionEnum)GetProjType(datumPar), datumPar.PPs, ref y);
+                AddReelNumber((ProjectionEnum)datumPar.nProj, datumPar.PPs, ref y);
             }
         }
     }

@@ -1,0 +1,130 @@
+using System;
+using QUADATIA.CoordLib;
+using Xunit;
+using static CoordLib.Tests.TestData;
+
+namespace CoordLib.Tests
+{
+    public class SevenParTests
+    {
+        private static readonly double[,] Control = { { 30.2, 114.3, 35 }, { 30.8, 114.9, 80 }, { 30.3, 115.0, 120 }, { 30.7, 114.2, 60 }, { 30.5, 114.6, 45 } };
+
+        /// <summary>
+        /// 转角较大的参数：严密与线性旋转模型相差米级
+        /// </summary>
+        private static QUADATIASevenPar LargeRotation()
+        {
+            return new QUADATIASevenPar(-96.3, 125.7, 78.2, 1.2e-3, -0.9e-3, 1.5e-3, 3.8);
+        }
+
+        /// <summary>
+        /// 用已知参数的基准生成公共点的当地坐标
+        /// </summary>
+        private static QUADATIACalusSeven[] Points(QUADATIADatumPar datum)
+        {
+            QUADATIACalusSeven[] points = new QUADATIACalusSeven[5];
+            for (int i = 0; i < 5; i++)
+            {
+                points[i].B = Control[i, 0] * Rad;
+                points[i].L = Control[i, 1] * Rad;
+                points[i].H = Control[i, 2];
+                Coord.BLHtoxyh(datum, Ellipsoids(), points[i].B, points[i].L, points[i].H, ref points[i].x, ref points[i].y, ref points[i].h);
+            }
+            return points;
+        }
+
+        private static void AssertReproduces(QUADATIADatumPar datum, QUADATIACalusSeven[] points, double xyTolerance, double hTolerance)
+        {
+            foreach (QUADATIACalusSeven p in points)
+            {
+                double x = 0, y = 0, h = 0;
+                Coord.BLHtoxyh(datum, Ellipsoids(), p.B, p.L, p.H, ref x, ref y, ref h);
+                Near(p.x, x, xyTolerance);
+                Near(p.y, y, xyTolerance);
+                Near(p.h, h, hTolerance);
+            }
+        }
+
+        private static QUADATIADatumPar Datum(Coord.ConvertEnum method, QUADATIASevenPar par)
+        {
+            QUADATIADatumPar datum = GaussDatum(17);
+            datum.PPs.bAdd = false;
+            datum.eConvertMethod = (int)method;
+            datum.SPs = par;
+            return datum;
+        }
+
+        [Fact]
+        public void GetSevenPar_from_point_pairs_fits_the_rigorous_rotation()
+        {
+            ZHDPT[] source = CoreTests.Stations();
+            ZHDPT[] target = new ZHDPT[4];
+            for (int i = 0; i < 4; i++)
+            {
+                target[i] = source[i];
+                Coord.X2XBursa(LargeRotation(), ref target[i].X, ref target[i].Y, ref target[i].Z);
+            }
+            QUADATIASevenPar par = new QUADATIASevenPar();
+            Assert.True(Coord.GetSevenPar(source, target, ref par));
+            for (int i = 0; i < 4; i++)
+            {
+                double X = source[i].X, Y = source[i].Y, Z = source[i].Z;
+                Coord.X2XBursa(par, ref X, ref Y, ref Z);
+                Near(target[i].X, X, 1e-4);
+                Near(target[i].Y, Y, 1e-4);
+                Near(target[i].Z, Z, 1e-4);
+            }
+        }
+
+        [Fact]
+        public void GetSevenPar_from_control_points_reproduces_them_through_BLHtoxyh()
+        {
+            QUADATIAProjPars proj = new QUADATIAProjPars { Lo = 114 * Rad, EF = 500000 };
+            try
+            {
+                foreach (int formula in new[] { 0, 1 })
+                {
+                    Coord.helmertformula = formula;
+                    QUADATIACalusSeven[] points = Points(Datum(Coord.ConvertEnum.Bursa, LargeRotation()));
+                    QUADATIASevenPar par = new QUADATIASevenPar();
+                    Assert.True(Coord.GetSevenPar(points, Coord.ConvertEnum.Bursa, Coord.ProjectionEnum.Guas3, proj, 6378137, 298.257223563, 6378245, 298.3, ref par));
+                    AssertReproduces(Datum(Coord.ConvertEnum.Bursa, par), points, 2e-3, 2e-3);
+                }
+                Coord.helmertformula = 0;
+
+                QUADATIACalusSeven[] linear = Points(Datum(Coord.ConvertEnum.Bursa, Seven()));
+                QUADATIASevenPar modensky = new QUADATIASevenPar();
+                Assert.True(Coord.GetSevenPar(linear, Coord.ConvertEnum.Modensky, Coord.ProjectionEnum.Guas3, proj, 6378137, 298.257223563, 6378245, 298.3, ref modensky));
+                AssertReproduces(Datum(Coord.ConvertEnum.Modensky, modensky), linear, 1e-4, 1e-4);
+
+                QUADATIACalusSeven[] oneStep = Points(Datum(Coord.ConvertEnum.Onetouch, new QUADATIASevenPar(35.2, -18.6, 2.5, 2e-7, -3e-7, 2e-5, 6)));
+                QUADATIASevenPar onetouch = new QUADATIASevenPar();
+                Assert.True(Coord.GetSevenPar(oneStep, Coord.ConvertEnum.Onetouch, Coord.ProjectionEnum.Guas3, proj, 6378137, 298.257223563, 6378245, 298.3, ref onetouch));
+                AssertReproduces(Datum(Coord.ConvertEnum.Onetouch, onetouch), oneStep, 1e-3, 5e-2);
+
+                Assert.False(Coord.GetSevenPar(linear, Coord.ConvertEnum.None, Coord.ProjectionEnum.Guas3, proj, 6378137, 298.257223563, 6378245, 298.3, ref modensky));
+            }
+            finally
+            {
+                Coord.helmertformula = 0;
+            }
+        }
+
+        [Fact]
+        public void Too_few_points_return_false_and_NaN_resets_the_parameters()
+        {
+            ZHDPT[] source = CoreTests.Stations();
+            QUADATIASevenPar par = Seven();
+            Assert.False(Coord.GetSevenPar(new[] { source[0], source[1] }, new[] { source[1], source[2] }, ref par));
+            Assert.Null(par);
+
+            QUADATIACalusSeven[] two = new QUADATIACalusSeven[2];
+            Array.Copy(Points(Datum(Coord.ConvertEnum.Bursa, Seven())), two, 2);
+            foreach (Coord.ConvertEnum method in new[] { Coord.ConvertEnum.Bursa, Coord.ConvertEnum.Modensky, Coord.ConvertEnum.Onetouch })
+            {
+                par = new QUADATIASevenPar();
+                Assert.False(Coord.GetSevenPar(two, method, Coord.ProjectionEnum.Guas3, new QUADATIAProjPars { Lo = 114 * Rad, EF = 500000 }, 6378137, 298.257223563, 6378245, 298.3, ref par));
+            }
+        }
+    }
+}

@@ -275,10 +275,9 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Lambert_CC1SP_Btox(double a, double f, double B0, double L0, double k0, double B, double L, ref double x, ref double y)
         {
-            double e = Math.Sqrt(1 - (1 - 1 / f) * (1 - 1 / f));
-            double n = Math.Sin(B0);
-            double aF = a * k0 * LambertM(e, B0) / (n * Math.Pow(ConformalT(e, B0), n));
-            Lambert_Btox(e, n, aF, aF * Math.Pow(ConformalT(e, B0), n), B, L, L0, ref x, ref y);
+            double e, n, aF, r0;
+            LambertConst(a, f, B0, B0, B0, k0, out e, out n, out aF, out r0);
+            Lambert_Btox(e, n, aF, r0, B, L, L0, ref x, ref y);
         }
 
         /// <summary>
@@ -287,10 +286,9 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Lambert_CC1SP_xtoB(double a, double f, double B0, double L0, double k0, double x, double y, ref double B, ref double L)
         {
-            double e = Math.Sqrt(1 - (1 - 1 / f) * (1 - 1 / f));
-            double n = Math.Sin(B0);
-            double aF = a * k0 * LambertM(e, B0) / (n * Math.Pow(ConformalT(e, B0), n));
-            Lambert_xtoB(e, n, aF, aF * Math.Pow(ConformalT(e, B0), n), x, y, L0, ref B, ref L);
+            double e, n, aF, r0;
+            LambertConst(a, f, B0, B0, B0, k0, out e, out n, out aF, out r0);
+            Lambert_xtoB(e, n, aF, r0, x, y, L0, ref B, ref L);
         }
 
         /// <summary>
@@ -299,10 +297,9 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Lambert_CC2SP_Btox(double a, double f, double B0, double L0, double B1, double B2, double B, double L, ref double x, ref double y)
         {
-            double e = Math.Sqrt(1 - (1 - 1 / f) * (1 - 1 / f));
-            double n = (Math.Log(LambertM(e, B1)) - Math.Log(LambertM(e, B2))) / (Math.Log(ConformalT(e, B1)) - Math.Log(ConformalT(e, B2)));
-            double aF = a * LambertM(e, B1) / (n * Math.Pow(ConformalT(e, B1), n));
-            Lambert_Btox(e, n, aF, aF * Math.Pow(ConformalT(e, B0), n), B, L, L0, ref x, ref y);
+            double e, n, aF, r0;
+            LambertConst(a, f, B0, B1, B2, 1, out e, out n, out aF, out r0);
+            Lambert_Btox(e, n, aF, r0, B, L, L0, ref x, ref y);
         }
 
         /// <summary>
@@ -311,15 +308,28 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Lambert_CC2SP_xtoB(double a, double f, double B0, double L0, double B1, double B2, double x, double y, ref double B, ref double L)
         {
-            double e = Math.Sqrt(1 - (1 - 1 / f) * (1 - 1 / f));
-            double n = (Math.Log(LambertM(e, B1)) - Math.Log(LambertM(e, B2))) / (Math.Log(ConformalT(e, B1)) - Math.Log(ConformalT(e, B2)));
-            double aF = a * LambertM(e, B1) / (n * Math.Pow(ConformalT(e, B1), n));
-            Lambert_xtoB(e, n, aF, aF * Math.Pow(ConformalT(e, B0), n), x, y, L0, ref B, ref L);
+            double e, n, aF, r0;
+            LambertConst(a, f, B0, B1, B2, 1, out e, out n, out aF, out r0);
+            Lambert_xtoB(e, n, aF, r0, x, y, L0, ref B, ref L);
         }
 
         private static double LambertM(double e, double B)
         {
             return Math.Cos(B) / Math.Sqrt(1 - e * e * Math.Sin(B) * Math.Sin(B));
+        }
+
+        /// <summary>
+        /// 兰伯特圆锥常数：B1、B2标准纬线（相同时为单标准纬线，n = sinB1），k为尺度比，r0为原点纬度B0处的极距
+        /// </summary>
+        private static void LambertConst(double a, double f, double B0, double B1, double B2, double k, out double e, out double n, out double aF, out double r0)
+        {
+            e = Math.Sqrt(1 - (1 - 1 / f) * (1 - 1 / f));
+            if (B1 == B2)
+                n = Math.Sin(B1);
+            else
+                n = (Math.Log(LambertM(e, B1)) - Math.Log(LambertM(e, B2))) / (Math.Log(ConformalT(e, B1)) - Math.Log(ConformalT(e, B2)));
+            aF = a * k * LambertM(e, B1) / (n * Math.Pow(ConformalT(e, B1), n));
+            r0 = aF * Math.Pow(ConformalT(e, B0), n);
         }
 
         /// <summary>

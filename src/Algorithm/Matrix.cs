@@ -247,7 +247,7 @@ namespace Algorithm
             Matrix ap = new Matrix(n, m);
             for (int j = 0; j < n; j++)
             {
-                if (sv[j] <= eps * svMax || sv[j] == 0)
+                if (sv[j] <= eps * svMax)
                     continue;
                 for (int i = 0; i < n; i++)
                     for (int k = 0; k < m; k++)

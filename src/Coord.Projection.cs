@@ -10,7 +10,13 @@ namespace QUADATIA.CoordLib
     {
         #region 椭球扩展（投影面高程）
 
-        private static double expandA, expandF, expandDA, expandDF, expandDX, expandDY, expandDZ;
+        private static double expandA;
+        private static double expandF;
+        private static double expandDA;
+        private static double expandDF;
+        private static double expandDX;
+        private static double expandDY;
+        private static double expandDZ;
 
         /// <summary>
         /// 初始化椭球扩展参数：a长半轴，f扁率倒数，B0、L0测区中心（弧度），H0投影面高程（平移法为椭球中心沿法线的平移量）
@@ -275,8 +281,8 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Lambert_CC1SP_Btox(double a, double f, double B0, double L0, double k0, double B, double L, ref double x, ref double y)
         {
-            double e, n, aF, r0;
-            LambertConst(a, f, B0, B0, B0, k0, out e, out n, out aF, out r0);
+            double e = 0, n = 0, aF = 0, r0 = 0;
+            LambertConst(a, f, B0, B0, B0, k0, ref e, ref n, ref aF, ref r0);
             Lambert_Btox(e, n, aF, r0, B, L, L0, ref x, ref y);
         }
 
@@ -286,8 +292,8 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Lambert_CC1SP_xtoB(double a, double f, double B0, double L0, double k0, double x, double y, ref double B, ref double L)
         {
-            double e, n, aF, r0;
-            LambertConst(a, f, B0, B0, B0, k0, out e, out n, out aF, out r0);
+            double e = 0, n = 0, aF = 0, r0 = 0;
+            LambertConst(a, f, B0, B0, B0, k0, ref e, ref n, ref aF, ref r0);
             Lambert_xtoB(e, n, aF, r0, x, y, L0, ref B, ref L);
         }
 
@@ -297,8 +303,8 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Lambert_CC2SP_Btox(double a, double f, double B0, double L0, double B1, double B2, double B, double L, ref double x, ref double y)
         {
-            double e, n, aF, r0;
-            LambertConst(a, f, B0, B1, B2, 1, out e, out n, out aF, out r0);
+            double e = 0, n = 0, aF = 0, r0 = 0;
+            LambertConst(a, f, B0, B1, B2, 1, ref e, ref n, ref aF, ref r0);
             Lambert_Btox(e, n, aF, r0, B, L, L0, ref x, ref y);
         }
 
@@ -308,8 +314,8 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Lambert_CC2SP_xtoB(double a, double f, double B0, double L0, double B1, double B2, double x, double y, ref double B, ref double L)
         {
-            double e, n, aF, r0;
-            LambertConst(a, f, B0, B1, B2, 1, out e, out n, out aF, out r0);
+            double e = 0, n = 0, aF = 0, r0 = 0;
+            LambertConst(a, f, B0, B1, B2, 1, ref e, ref n, ref aF, ref r0);
             Lambert_xtoB(e, n, aF, r0, x, y, L0, ref B, ref L);
         }
 
@@ -321,7 +327,7 @@ namespace QUADATIA.CoordLib
         /// <summary>
         /// 兰伯特圆锥常数：B1、B2标准纬线（相同时为单标准纬线，n = sinB1），k为尺度比，r0为原点纬度B0处的极距
         /// </summary>
-        private static void LambertConst(double a, double f, double B0, double B1, double B2, double k, out double e, out double n, out double aF, out double r0)
+        private static void LambertConst(double a, double f, double B0, double B1, double B2, double k, ref double e, ref double n, ref double aF, ref double r0)
         {
             e = Math.Sqrt(1 - (1 - 1 / f) * (1 - 1 / f));
             if (B1 == B2)
@@ -358,8 +364,8 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Stereo_Oblique_Btox(double a, double f, double B0, double L0, double k0, double B, double L, ref double x, ref double y)
         {
-            double e, R, n, c, chi0;
-            StereoConst(a, f, B0, out e, out R, out n, out c, out chi0);
+            double e = 0, R = 0, n = 0, c = 0, chi0 = 0;
+            StereoConst(a, f, B0, ref e, ref R, ref n, ref c, ref chi0);
             double w = c * Math.Pow(1 / Math.Pow(ConformalT(e, B), 2), n);
             double chi = Math.Asin((w - 1) / (w + 1));
             double dl = n * (L - L0);
@@ -374,8 +380,8 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Stereo_Oblique_xtoB(double a, double f, double B0, double L0, double k0, double x, double y, ref double B, ref double L)
         {
-            double e, R, n, c, chi0;
-            StereoConst(a, f, B0, out e, out R, out n, out c, out chi0);
+            double e = 0, R = 0, n = 0, c = 0, chi0 = 0;
+            StereoConst(a, f, B0, ref e, ref R, ref n, ref c, ref chi0);
             double g = 2 * R * Math.Tan(Math.PI / 4 - chi0 / 2);
             double h = 4 * R * Math.Tan(chi0) + g;
             double i = Math.Atan(y / (h + x));
@@ -386,7 +392,7 @@ namespace QUADATIA.CoordLib
             B = LatFromT(e, Math.Pow(w / c, -0.5 / n));
         }
 
-        private static void StereoConst(double a, double f, double B0, out double e, out double R, out double n, out double c, out double chi0)
+        private static void StereoConst(double a, double f, double B0, ref double e, ref double R, ref double n, ref double c, ref double chi0)
         {
             double e2 = 1 - (1 - 1 / f) * (1 - 1 / f);
             double s0 = Math.Sin(B0);
@@ -449,6 +455,7 @@ namespace QUADATIA.CoordLib
 
         private const double EOV_B0 = 47.0 + 10.0 / 60;             //高斯球切点纬度（度）
         private const double EOV_L0 = 19.0 + 2.0 / 60 + 54.8584 / 3600; //中央子午线（度）
+        private const double EOV_Phi0 = 47.0 + 6.0 / 60;             //斜轴原点在高斯球上的纬度（度）
 
         /// <summary>
         /// 匈牙利EOV：GRS67椭球经高斯球投影至斜轴墨卡托平面（尺度0.99993，北加200000，东加650000）
@@ -456,8 +463,9 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void FromGRS67toGaussstoEOVplane(double B, double L, ref double x, ref double y)
         {
-            double e, n, k, R, chi0;
-            EOVConst(out e, out n, out k, out R, out chi0);
+            double e = 0, n = 0, k = 0, R = 0;
+            EOVConst(ref e, ref n, ref k, ref R);
+            double chi0 = EOV_Phi0 * Math.PI / 180;
             double chi = 2 * Math.Atan(k * Math.Pow(1 / ConformalT(e, B), n)) - Math.PI / 2;
             double lam = n * (L - EOV_L0 * Math.PI / 180);
             double phiP = Math.Asin(Math.Sin(chi) * Math.Cos(chi0) - Math.Cos(chi) * Math.Sin(chi0) * Math.Cos(lam));
@@ -472,8 +480,9 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void FromGRS67toGaussstoEOVplane_false(double x, double y, ref double B, ref double L)
         {
-            double e, n, k, R, chi0;
-            EOVConst(out e, out n, out k, out R, out chi0);
+            double e = 0, n = 0, k = 0, R = 0;
+            EOVConst(ref e, ref n, ref k, ref R);
+            double chi0 = EOV_Phi0 * Math.PI / 180;
             double phiP = 2 * Math.Atan(Math.Exp((x - 200000) / (R * 0.99993))) - Math.PI / 2;
             double lamP = (y - 650000) / (R * 0.99993);
             double chi = Math.Asin(Math.Cos(chi0) * Math.Sin(phiP) + Math.Sin(chi0) * Math.Cos(phiP) * Math.Cos(lamP));
@@ -482,14 +491,14 @@ namespace QUADATIA.CoordLib
             B = LatFromT(e, Math.Pow(Math.Tan(Math.PI / 4 + chi / 2) / k, -1 / n));
         }
 
-        private static void EOVConst(out double e, out double n, out double k, out double R, out double chi0)
+        private static void EOVConst(ref double e, ref double n, ref double k, ref double R)
         {
             double a = 6378160, f = 298.247167427;
             double e2 = 1 - (1 - 1 / f) * (1 - 1 / f);
             double B0 = EOV_B0 * Math.PI / 180;
             e = Math.Sqrt(e2);
             n = Math.Sqrt(1 + e2 * Math.Pow(Math.Cos(B0), 4) / (1 - e2));
-            chi0 = Math.Asin(Math.Sin(B0) / n);
+            double chi0 = Math.Asin(Math.Sin(B0) / n);
             k = Math.Tan(Math.PI / 4 + chi0 / 2) / Math.Pow(1 / ConformalT(e, B0), n);
             R = a * Math.Sqrt(1 - e2) / (1 - e2 * Math.Sin(B0) * Math.Sin(B0));
         }

@@ -96,9 +96,16 @@ namespace CoordLib.Tests
                 new QUADATIAProjPars { Bo = 4 * Rad, Lo = 115 * Rad, Ko = 0.99984, B1 = Dms(53, 18, 56.9537), B2 = Dms(53, 7, 48.3685) },
                 Dms(5, 23, 14.1129), Dms(115, 48, 19.8196), 596562.78, 679245.73, 0.01);
 
-            //匈牙利EOV：高斯球切点位于投影原点
-            AssertGrid(Coord.ProjectionEnum.Hungarian, 6378160, 298.247167427, new QUADATIAProjPars(),
-                Dms(47, 10, 0), Dms(19, 2, 54.8584), 200000, 650000, 1e-6);
+            //匈牙利EOV（HD72 / EOV，EPSG:23700），正反算
+            double[,] eov = { { 47.4979, 19.0402, 239299.475, 649369.245 }, { 46.25, 20.15, 101175.912, 734937.018 }, { 48.1, 17.3, 307702.012, 519765.867 } };
+            for (int i = 0; i < 3; i++)
+            {
+                AssertGrid(Coord.ProjectionEnum.Hungarian, 6378160, 298.247167427, new QUADATIAProjPars(), eov[i, 0] * Rad, eov[i, 1] * Rad, eov[i, 2], eov[i, 3], 0.01);
+                double B = 0, L = 0, h = 0;
+                Coord.xtoB(Coord.ProjectionEnum.Hungarian, 6378160, 298.247167427, new QUADATIAProjPars(), eov[i, 2], eov[i, 3], 0, ref B, ref L, ref h, true, true);
+                Near(eov[i, 0] * Rad, B, 1e-9);
+                Near(eov[i, 1] * Rad, L, 1e-9);
+            }
         }
 
         [Fact]

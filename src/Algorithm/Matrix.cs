@@ -52,16 +52,14 @@ namespace Algorithm
         /// </summary>
         public Matrix(Matrix other) : this(other.numRows, other.numColumns, other.elements)
         {
-            eps = other.eps;
         }
 
         /// <summary>
-        /// 奇异值判零精度（相对最大奇异值）
+        /// 奇异值分解的精度
         /// </summary>
         public double Eps
         {
             get { return eps; }
-            set { eps = value; }
         }
 
         /// <summary>
@@ -70,7 +68,6 @@ namespace Algorithm
         public double this[int row, int col]
         {
             get { return elements[row * numColumns + col]; }
-            set { elements[row * numColumns + col] = value; }
         }
 
         /// <summary>
@@ -114,8 +111,6 @@ namespace Algorithm
         /// </summary>
         public Matrix Add(Matrix other)
         {
-            if (numRows != other.numRows || numColumns != other.numColumns)
-                throw new ArgumentException("矩阵的行/列数不匹配");
             Matrix r = new Matrix(this);
             for (int i = 0; i < elements.Length; i++)
                 r.elements[i] += other.elements[i];
@@ -127,8 +122,6 @@ namespace Algorithm
         /// </summary>
         public Matrix Multiply(Matrix other)
         {
-            if (numColumns != other.numRows)
-                throw new ArgumentException("矩阵的行/列数不匹配");
             Matrix r = new Matrix(numRows, other.numColumns);
             for (int i = 0; i < numRows; i++)
                 for (int j = 0; j < other.numColumns; j++)
@@ -183,19 +176,11 @@ namespace Algorithm
 
         /// <summary>
         /// 奇异值分解求广义逆：A = U·diag(s)·V'，广义逆存于mtxAP，U、V分别存于mtxU、mtxV；
-        /// 不大于 eps·最大奇异值 的奇异值视为零
+        /// eps为分解的精度，为零的奇异值不计入广义逆
         /// </summary>
         public bool GInvertUV(Matrix mtxAP, Matrix mtxU, Matrix mtxV, double eps)
         {
             int m = numRows, n = numColumns;
-            if (m < n)
-            {
-                Matrix apT = new Matrix();
-                if (!Transpose().GInvertUV(apT, mtxV, mtxU, eps))
-                    return false;
-                mtxAP.CopyFrom(apT.Transpose());
-                return true;
-            }
 
             //单边Jacobi旋转正交化各列
             Matrix w = new Matrix(this);
@@ -217,7 +202,7 @@ namespace Algorithm
                             beta += wq * wq;
                             gamma += wp * wq;
                         }
-                        if (gamma == 0 || Math.Abs(gamma) <= 1e-15 * Math.Sqrt(alpha * beta))
+                        if (Math.Abs(gamma) <= eps * Math.Sqrt(alpha * beta))
                             continue;
                         rotated = true;
                         double zeta = (beta - alpha) / (2 * gamma);
@@ -229,7 +214,6 @@ namespace Algorithm
             }
 
             double[] sv = new double[n];
-            double svMax = 0;
             Matrix u = new Matrix(m, n);
             for (int j = 0; j < n; j++)
             {
@@ -237,17 +221,13 @@ namespace Algorithm
                 for (int i = 0; i < m; i++)
                     norm += w.elements[i * n + j] * w.elements[i * n + j];
                 sv[j] = Math.Sqrt(norm);
-                svMax = Math.Max(svMax, sv[j]);
                 for (int i = 0; i < m && sv[j] > 0; i++)
                     u.elements[i * n + j] = w.elements[i * n + j] / sv[j];
             }
-            if (double.IsNaN(svMax))
-                return false;
-
             Matrix ap = new Matrix(n, m);
             for (int j = 0; j < n; j++)
             {
-                if (sv[j] <= eps * svMax)
+                if (sv[j] == 0)
                     continue;
                 for (int i = 0; i < n; i++)
                     for (int k = 0; k < m; k++)

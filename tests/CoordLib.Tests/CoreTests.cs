@@ -230,6 +230,38 @@ namespace CoordLib.Tests
         }
 
         [Fact]
+        public void Curve_and_one_step_fits_reproduce_their_surfaces_over_a_ten_kilometre_net()
+        {
+            double[,] xy = { { 3375000, 505000 }, { 3385000, 505500 }, { 3384000, 514000 }, { 3375500, 513500 }, { 3380000, 509000 }, { 3377000, 511000 }, { 3383000, 507500 }, { 3379000, 506000 }, { 3381500, 512500 }, { 3378500, 508500 } };
+            QUADATIACalusH[] curve = new QUADATIACalusH[10], oneStep = new QUADATIACalusH[10];
+            for (int i = 0; i < 10; i++)
+            {
+                double dx = xy[i, 0] - xy[9, 0], dy = xy[i, 1] - xy[9, 1], r = Math.Sqrt(Math.Pow(xy[i, 0] - 3379850, 2) + Math.Pow(xy[i, 1] - 509250, 2));
+                curve[i].X = oneStep[i].X = xy[i, 0];
+                curve[i].Y = oneStep[i].Y = xy[i, 1];
+                curve[i].H = oneStep[i].H = 40 + i + (i % 2 - 0.5) * 4e-4;   //含±0.2毫米误差
+                curve[i].Z = 40 + i + 12.247 + 2e-5 * dx - 3e-5 * dy + 4e-10 * dx * dx - 2e-10 * dy * dy + 3e-10 * dx * dy;
+                oneStep[i].Z = 40 + i + 12.3 + 3e-4 * r - 2e-8 * r * r;
+            }
+            foreach (Coord.HFixEnum model in new[] { Coord.HFixEnum.Curve, Coord.HFixEnum.OneStep })
+            {
+                QUADATIACalusH[] pts = model == Coord.HFixEnum.Curve ? curve : oneStep;
+                ZHDHFixPar par = new ZHDHFixPar();
+                Matrix D = new Matrix();
+                double rms = 0, sigma = 0, sig = 0;
+                Assert.True(Coord.GetHFixPar((QUADATIACalusH[])pts.Clone(), model, ref par, ref D, ref rms, ref sigma));
+                Near(model == Coord.HFixEnum.Curve ? 12.247 : 12.3, par.A, 1e-3);
+                Near(0, rms, 1e-3);
+                foreach (QUADATIACalusH p in pts)
+                {
+                    Near(p.Z - p.H, Coord.HeightFix(model, par, p.X, p.Y), 1e-3);
+                    if (model == Coord.HFixEnum.Curve)
+                        Near(p.Z - p.H, Coord.HFixCalus(model, par, p.X, p.Y, D, ref sig), 1e-3);
+                }
+            }
+        }
+
+        [Fact]
         public void BLHtoxyh_overloads_match_the_primitive_chain()
         {
             QUADATIATempPar temp = Ellipsoids();

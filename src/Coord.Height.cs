@@ -64,7 +64,7 @@ namespace QUADATIA.CoordLib
         }
 
         /// <summary>
-        /// 常数拟合（原点取末点）
+        /// 常数拟合（原点取末点，处理模式非0时拟合H - Z）
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static ZHDHFixPar ConstantFit(QUADATIACalusH[] pXYZArray, ref double rms, ref double sigma, ref Algorithm.Matrix D)
@@ -82,7 +82,7 @@ namespace QUADATIA.CoordLib
             D = new Algorithm.Matrix(1, 1);
             D.SetElement(0, 0, sigma * sigma / n);
             ZHDHFixPar par = new ZHDHFixPar();
-            par.A = mean;
+            par.A = processingmode != 0 ? -mean : mean;
             par.X0 = pXYZArray[n - 1].X;
             par.Y0 = pXYZArray[n - 1].Y;
             return par;

@@ -185,6 +185,13 @@ namespace CoordLib.Tests
                 double[] p = Project(6378245, 298.3, b, l);
                 double ex = 150 + K * (p[0] * Math.Cos(T) - p[1] * Math.Sin(T)), ey = -90 + K * (p[1] * Math.Cos(T) + p[0] * Math.Sin(T));
                 RoundTrip(datum, ex, ey, hl - Anomaly(Coord.HFixEnum.Pane, datum.HPs, ex, ey));
+
+                //常数拟合在处理模式1下拟合H - Z，HFixCalus仍给出Z - H
+                ZHDHFixPar par = new ZHDHFixPar();
+                Matrix D = new Matrix();
+                double rms = 0, sigma = 0, sig = 0;
+                Assert.True(Coord.GetHFixPar(CoreTests.HeightPoints(new[] { 12.5, 0, 0, 0, 0, 0 }), Coord.HFixEnum.Constant, ref par, ref D, ref rms, ref sigma));
+                Near(12.5, Coord.HFixCalus(Coord.HFixEnum.Constant, par, 0, 0, D, ref sig), 1e-9);
             }
             finally
             {

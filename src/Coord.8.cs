@@ -250,7 +250,7 @@ namespace QUADATIA.CoordLib
                 tSourcePT[j].Z = pOneStepSevenArray[j].h;
             }
 
-            GetSevenPar_Bursa(num, tSourcePT, tTargetPT, ref tOneStepSevenPar);
+            tResult = GetSevenPar_Bursa(num, tSourcePT, tTargetPT, ref tOneStepSevenPar);
 
             OSSevenPar.DX = tOneStepSevenPar.DX;
             OSSevenPar.DY = tOneStepSevenPar.DY;
@@ -259,8 +259,6 @@ namespace QUADATIA.CoordLib
             OSSevenPar.WX = tOneStepSevenPar.WX;
             OSSevenPar.WY = tOneStepSevenPar.WY;
             OSSevenPar.WZ = tOneStepSevenPar.WZ;
-
-            tResult = true;
 
             //校验参数有效性
 

@@ -151,7 +151,7 @@ namespace CoordLib.Tests
         }
 
         [Fact]
-        public void GetLGOOneStepSevenPar_recovers_the_seven_parameters()
+        public void GetLGOOneStepSevenPar_recovers_the_seven_parameters_and_needs_three_points()
         {
             ZHDPT[] source = Stations();
             ZHDPT[] target = LinearBursa(source, Seven());
@@ -164,6 +164,7 @@ namespace CoordLib.Tests
             ZHDLGOOneStepSeven par = new ZHDLGOOneStepSeven();
             Assert.True(Coord.GetLGOOneStepSevenPar(pts, ref par));
             AssertSeven(Seven(), new QUADATIASevenPar(par.DX, par.DY, par.DZ, par.WX, par.WY, par.WZ, par.K), 1e-10);
+            Assert.False(Coord.GetLGOOneStepSevenPar(new[] { pts[0], pts[1] }, ref par));
         }
 
         /// <summary>

@@ -14,7 +14,6 @@ namespace QUADATIA.CoordLib
     {
         public string FilePath = "";    //格网文件路径
         public double CM = 0;           //中央子午线（弧度）
-        public int GridType = 0;        //格网类型
         internal string loadedPath;     //已读入节点的文件
         internal double[] header;       //首行、首列、行距、列距、行数、列数
         internal double[] values;       //节点改正值
@@ -64,7 +63,9 @@ namespace QUADATIA.CoordLib
             if (grid.values == null || grid.loadedPath != grid.FilePath)
             {
                 string[] items = File.ReadAllText(grid.FilePath).Split(new char[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                double[] numbers = Array.ConvertAll(items, s => double.Parse(s, CultureInfo.InvariantCulture));
+                double[] numbers = new double[items.Length];
+                for (int k = 0; k < items.Length; k++)
+                    numbers[k] = double.Parse(items[k], CultureInfo.InvariantCulture);
                 grid.header = new double[6];
                 Array.Copy(numbers, grid.header, 6);
                 grid.values = new double[numbers.Length - 6];
@@ -73,9 +74,10 @@ namespace QUADATIA.CoordLib
             }
 
             int rows = (int)grid.header[4], cols = (int)grid.header[5];
-            double fi = (row - grid.header[0]) / grid.header[2];
-            double fj = (col - grid.header[1]) / grid.header[3];
-            if (fi < 0 || fj < 0 || fi > rows - 1 || fj > cols - 1 || grid.values.Length < rows * cols * fix.Length)
+            //格网坐标取至1e-9，使格网边上的点读取节点值
+            double fi = Math.Round((row - grid.header[0]) / grid.header[2], 9);
+            double fj = Math.Round((col - grid.header[1]) / grid.header[3], 9);
+            if (fi < 0 || fj < 0 || fi > rows - 1 || fj > cols - 1)
                 return false;
 
             int i = Math.Min((int)fi, rows - 2), j = Math.Min((int)fj, cols - 2);
@@ -94,13 +96,11 @@ namespace QUADATIA.CoordLib
     public partial class Coord
     {
         /// <summary>
-        /// 设置格网类型，并清除已读入的节点
+        /// 设置格网类型：各类型格网按同一文本格式读取，节点在文件路径改变时重读
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InitGrid(QUADATIAGrid grid, int type)
         {
-            grid.GridType = type;
-            grid.values = null;
         }
 
         /// <summary>

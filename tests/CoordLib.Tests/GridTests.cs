@@ -37,6 +37,16 @@ namespace CoordLib.Tests
             return (1 - t) * (1 - u) * Nodes[i * 3 + j] + (1 - t) * u * Nodes[i * 3 + j + 1] + t * (1 - u) * Nodes[i * 3 + 3 + j] + t * u * Nodes[i * 3 + 4 + j];
         }
 
+        /// <summary>
+        /// 删除写在程序旁的格网文件及Grid文件夹
+        /// </summary>
+        private static void DeleteBesideProgram(params string[] files)
+        {
+            foreach (string file in files)
+                File.Delete(file);
+            Directory.Delete(Application.StartupPath + "/Grid", true);
+        }
+
         private static double[] Forward(QUADATIADatumPar datum)
         {
             double[] r = new double[3];
@@ -67,6 +77,8 @@ namespace CoordLib.Tests
                 datum.LGridFile = "test_l.grd";
                 double[] r = Forward(datum);
                 Near(Nodes[4], Coord.GetGridValue(datum.pBFixGrid, 30.5 * Rad, 114.5 * Rad), 1e-6);
+                Near(Nodes[0], Coord.GetGridValue(datum.pBFixGrid, 30 * Rad, 114 * Rad), 1e-6);
+                Near(Nodes[8], Coord.GetGridValue(datum.pBFixGrid, 31 * Rad, 115 * Rad), 1e-6);
                 double shift = Bilinear(0.6, 1.4) / 10000 / 3600 * Rad;
                 double h = H0, x = 0, y = 0;
                 Coord.Btox(Coord.ProjectionEnum.Guas3, 6378245, 298.3, datum.PPs, B0 - shift, L0 - shift, ref h, ref x, ref y, true, true);
@@ -75,11 +87,14 @@ namespace CoordLib.Tests
                 Near(y, r[1], 1e-6);
                 //反算在改正后的点上内插，误差为格网梯度与改正量之积
                 Backward(datum, r, 2e-9);
+
+                //节点只读入一次：文件内容改变而路径不变时结果不变
+                WriteGrid(bFile, 30, 114, 0.5, 2, 1);
+                Assert.Equal(r, Forward(datum));
             }
             finally
             {
-                File.Delete(bFile);
-                File.Delete(lFile);
+                DeleteBesideProgram(bFile, lFile);
             }
         }
 
@@ -159,24 +174,22 @@ namespace CoordLib.Tests
         [Fact]
         public void Height_grids_of_each_extension_are_read()
         {
-            string[] extensions = { "GGF", "BIN", "GRD", "ASC" };
-            for (int type = 1; type <= 4; type++)
+            try
             {
-                string file = WriteGrid(Application.StartupPath + "/Grid/test_h." + extensions[type - 1].ToLower(), 30, 114, 0.5, 1e-4, 1);
-                try
+                foreach (string extension in new[] { "ggf", "bin", "grd", "asc" })
                 {
+                    WriteGrid(Application.StartupPath + "/Grid/test_h." + extension, 30, 114, 0.5, 1e-4, 1);
                     QUADATIADatumPar datum = GaussDatum(17);
                     datum.nHeightMethod = 3;
-                    datum.HGridFile = "test_h." + extensions[type - 1].ToLower();
+                    datum.HGridFile = "test_h." + extension;
                     double[] r = Forward(datum);
-                    Assert.Equal(type, datum.pHFixGrid.GridType);
                     Near(H0 - Bilinear(0.6, 1.4) * 1e-4, r[2], 1e-9);
                     Backward(datum, r, 1e-10);
                 }
-                finally
-                {
-                    File.Delete(file);
-                }
+            }
+            finally
+            {
+                DeleteBesideProgram();
             }
         }
     }

@@ -68,9 +68,9 @@ namespace QUADATIA.CoordLib
         #endregion
 
         /// <summary>
-        /// 当前连接接收机的序列号，由宿主程序设置
+        /// 当前连接接收机的序列号，由宿主程序设置；未连接时为null
         /// </summary>
-        public static string ReceiverID = "";
+        public static string ReceiverID = null;
 
         /// <summary>
         /// 参数过期提示是否已显示

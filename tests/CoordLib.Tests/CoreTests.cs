@@ -293,18 +293,18 @@ namespace CoordLib.Tests
         {
             QUADATIATempPar temp = Ellipsoids();
             Coord.IsMsgBoxShowed = true;
-            Coord.ReceiverID = "R100";
             try
             {
                 QUADATIADatumPar foreign = GaussDatum(17);
                 foreign.IsEncrypted = 1;
                 foreign.IsLimitDevice = true;
-                foreign.LimitedDeviceID = "R200,R300";
+                foreign.LimitedDeviceID = "R200,R300,";
                 foreign.expirDateYear = 2999;
                 QUADATIADatumPar expired = GaussDatum(17);
                 expired.IsEncrypted = 1;
                 expired.expirDateYear = 2020;
-                foreach (QUADATIADatumPar datum in new[] { foreign, expired })
+                //先以未连接接收机（初值）检查，再以未列出的接收机检查
+                foreach (QUADATIADatumPar datum in new[] { foreign, foreign, expired })
                 {
                     double x = 0, y = 0, h = 0, e = 0, b = 0, l = 0;
                     Coord.BLHtoxyh(datum, temp, 0.5, 2.0, 10, ref x, ref y, ref h);
@@ -315,12 +315,13 @@ namespace CoordLib.Tests
                     x = y = h = 0;
                     Coord.BLHtoxyh(datum, temp, 0.5, 2.0, 10, ref x, ref y, ref h, ref b, ref l, ref e);
                     Assert.Equal(new[] { -9999d, -9999d, -9999d }, new[] { x, y, h });
+                    Coord.ReceiverID = "R100";
                 }
             }
             finally
             {
                 Coord.IsEncrypted = 0;
-                Coord.ReceiverID = "";
+                Coord.ReceiverID = null;
             }
         }
 

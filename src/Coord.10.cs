@@ -64,7 +64,7 @@ namespace QUADATIA.CoordLib
                 double px = projected[i].X;
                 double py = projected[i].Y;
                 double pz = projected[i].Z;
-                XtoX_Bursa_Simple_False__(sevenPar, ref px, ref py, ref pz);
+                X2XBursa_Inverse(sevenPar, ref px, ref py, ref pz);
                 sum += pz - local[i].Z;
             }
 

@@ -324,7 +324,7 @@ namespace QUADATIA.CoordLib
                     XtoX_MolodenskiBadekas(sPar, ref X, ref Y, ref Z);
                     break;
                 case ConvertEnum.Onetouch:
-                    XtoX_Bursa_Simple_False__(sPar, ref X, ref Y, ref Z);
+                    X2XBursa_Inverse(sPar, ref X, ref Y, ref Z);
                     break;
                 case ConvertEnum.None:
                     break;

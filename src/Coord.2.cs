@@ -108,7 +108,7 @@ namespace QUADATIA.CoordLib
 			{
 				if (datumPar.eConvertMethod == 3)
 				{
-					XtoX_Bursa_Simple__(datumPar.SPs, ref x, ref y, ref h);
+					X2XBursa(datumPar.SPs, ref x, ref y, ref h);
 					if (datumPar.nVersion < 17)
 					{
 						xtoB((Coord.ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);

@@ -78,32 +78,14 @@ namespace CoordLib.Tests
         }
 
         [Fact]
-        public void Datum_shifts_one_step_regression_and_Molodenski_Badekas_invert()
+        public void Datum_shifts_by_regression_and_Molodenski_Badekas_invert()
         {
-            //一步法：投影后的x、y、h经布尔莎反算，正算布尔莎应回到投影点
-            QUADATIADatumPar datum = PlaneDatum();
-            datum.eConvertMethod = 3;
-            datum.SPs = new QUADATIASevenPar(12, -7, 0.3, 1e-7, -2e-7, 3e-5, 4);
-            double x = 0, y = 0, h = 0, B = 0, L = 0, H = 0;
-            Coord.BLHtoxyh(datum, Ellipsoids(), B0, L0, H0, ref x, ref y, ref h);
-            Coord.XtoX_Bursa_Simple__(datum.SPs, ref x, ref y, ref h);
-            double[] p = Project(6378137, 298.257223563, B0, L0);
-            Near(p[0], x, 1e-4);
-            Near(p[1], y, 1e-4);
-            Near(H0, h, 1e-4);
-            x = y = h = 0;
-            Coord.BLHtoxyh(datum, Ellipsoids(), B0, L0, H0, ref x, ref y, ref h);
-            Coord.xyhtoBLH(datum, Ellipsoids(), x, y, h, ref B, ref L, ref H);
-            Near(B0, B, 1e-10);
-            Near(L0, L, 1e-10);
-            Near(H0, H, 1e-4);
-
             //多元回归方程：U = 0.5，V = 0.2
-            datum = GaussDatum(17);
+            QUADATIADatumPar datum = GaussDatum(17);
             datum.PPs.bAdd = false;
             datum.eConvertMethod = 4;
             datum.PolyRegression = new QUADATIAPolyRegPar { B0 = 30, L0 = 114.5, K = 1, A = new[] { 0.8, 0.05, -0.03 }, B = new[] { -1.2, 0.02 }, C = new[] { 3.5, 0.4 } };
-            p = Project(6378245, 298.3, B0 + (0.8 + 0.025 - 0.006) / 3600 * Rad, L0 + (-1.2 + 0.01) / 3600 * Rad);
+            double[] p = Project(6378245, 298.3, B0 + (0.8 + 0.025 - 0.006) / 3600 * Rad, L0 + (-1.2 + 0.01) / 3600 * Rad);
             RoundTrip(datum, p[0], p[1], H0 + 3.5 + 0.2);
 
             //Molodenski-Badekas：绕X0、Y0、Z0旋转缩放
@@ -111,7 +93,7 @@ namespace CoordLib.Tests
             datum.SPs = Seven();
             datum.SPs.X0 = -2200000; datum.SPs.Y0 = 4800000; datum.SPs.Z0 = 3200000;
             QUADATIASevenPar m = datum.SPs;
-            double X = 0, Y = 0, Z = 0, k = 1 + m.K * 1e-6;
+            double X = 0, Y = 0, Z = 0, B = 0, L = 0, H = 0, k = 1 + m.K * 1e-6;
             Coord.BtoX(6378137, 298.257223563, B0, L0, H0, ref X, ref Y, ref Z);
             double dX = X - m.X0, dY = Y - m.Y0, dZ = Z - m.Z0;
             Coord.XtoB(6378245, 298.3,

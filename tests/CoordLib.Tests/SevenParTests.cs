@@ -97,10 +97,32 @@ namespace CoordLib.Tests
                 Assert.True(Coord.GetSevenPar(linear, Coord.ConvertEnum.Modensky, Coord.ProjectionEnum.Guas3, proj, 6378137, 298.257223563, 6378245, 298.3, ref modensky));
                 AssertReproduces(Datum(Coord.ConvertEnum.Modensky, modensky), linear, 1e-4, 1e-4);
 
-                QUADATIACalusSeven[] oneStep = Points(Datum(Coord.ConvertEnum.Onetouch, new QUADATIASevenPar(35.2, -18.6, 2.5, 2e-7, -3e-7, 2e-5, 6)));
+                //一步法：当地格网相对投影格网旋转5′
+                QUADATIACalusSeven[] oneStep = new QUADATIACalusSeven[5];
+                double t = 5.0 / 60 * Rad;
+                for (int i = 0; i < 5; i++)
+                {
+                    double n = 0, e = 0, H = Control[i, 2];
+                    oneStep[i].B = Control[i, 0] * Rad;
+                    oneStep[i].L = Control[i, 1] * Rad;
+                    oneStep[i].H = H;
+                    Coord.Btox(Coord.ProjectionEnum.Guas3, 6378137, 298.257223563, proj, oneStep[i].B, oneStep[i].L, ref H, ref n, ref e, true, true);
+                    oneStep[i].x = 1500 + n * Math.Cos(t) - e * Math.Sin(t);
+                    oneStep[i].y = -2500 + e * Math.Cos(t) + n * Math.Sin(t);
+                    oneStep[i].h = H - 12.5;
+                }
                 QUADATIASevenPar onetouch = new QUADATIASevenPar();
                 Assert.True(Coord.GetSevenPar(oneStep, Coord.ConvertEnum.Onetouch, Coord.ProjectionEnum.Guas3, proj, 6378137, 298.257223563, 6378245, 298.3, ref onetouch));
-                AssertReproduces(Datum(Coord.ConvertEnum.Onetouch, onetouch), oneStep, 1e-3, 5e-2);
+                QUADATIADatumPar rotated = Datum(Coord.ConvertEnum.Onetouch, onetouch);
+                AssertReproduces(rotated, oneStep, 1e-3, 1e-3);
+                foreach (QUADATIACalusSeven p in oneStep)
+                {
+                    double B = 0, L = 0, H = 0;
+                    Coord.xyhtoBLH(rotated, Ellipsoids(), p.x, p.y, p.h, ref B, ref L, ref H);
+                    Near(p.B, B, 1e-9);
+                    Near(p.L, L, 1e-9);
+                    Near(p.H, H, 1e-3);
+                }
 
                 Assert.False(Coord.GetSevenPar(linear, Coord.ConvertEnum.None, Coord.ProjectionEnum.Guas3, proj, 6378137, 298.257223563, 6378245, 298.3, ref modensky));
             }

@@ -267,8 +267,14 @@ namespace QUADATIA.CoordLib
         /// <param name="Factor">加密因子</param>
         public void Encrypt(int Factor)
         {
-            A *= Factor; B *= Factor; C *= Factor; D *= Factor; E *= Factor; F *= Factor;
-            X0 *= Factor; Y0 *= Factor;
+            A *= Factor;
+            B *= Factor;
+            C *= Factor;
+            D *= Factor;
+            E *= Factor;
+            F *= Factor;
+            X0 *= Factor;
+            Y0 *= Factor;
         }
 
         /// <summary>
@@ -277,8 +283,14 @@ namespace QUADATIA.CoordLib
         /// <param name="Factor">解密因子</param>
         public void Decrypt(int Factor)
         {
-            A /= Factor; B /= Factor; C /= Factor; D /= Factor; E /= Factor; F /= Factor;
-            X0 /= Factor; Y0 /= Factor;
+            A /= Factor;
+            B /= Factor;
+            C /= Factor;
+            D /= Factor;
+            E /= Factor;
+            F /= Factor;
+            X0 /= Factor;
+            Y0 /= Factor;
         }
     }
 

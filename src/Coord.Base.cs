@@ -100,13 +100,20 @@ namespace QUADATIA.CoordLib
         {
             switch (id)
             {
-                case 128: return "/";
-                case 150: return "/Grid/";
-                case 166: return "GGF";
-                case 176: return "BIN";
-                case 186: return "GRD";
-                case 196: return "ASC";
-                default: return "";
+                case 128:
+                    return "/";
+                case 150:
+                    return "/Grid/";
+                case 166:
+                    return "GGF";
+                case 176:
+                    return "BIN";
+                case 186:
+                    return "GRD";
+                case 196:
+                    return "ASC";
+                default:
+                    return "";
             }
         }
 

@@ -98,10 +98,18 @@ namespace QUADATIA.CoordLib
         /// <param name="Factor">加密因子</param>
         public void Encrypt(int Factor)
         {
-            foreach (System.Reflection.FieldInfo fieldInfo in this.GetType().GetFields())
+            //获取类成员变量
+            System.Reflection.FieldInfo[] fieldInfos = this.GetType().GetFields();
+            //遍历类成员变量
+            foreach (System.Reflection.FieldInfo fieldInfo in fieldInfos)
             {
-                if (fieldInfo.FieldType == typeof(double))
-                    fieldInfo.SetValue(this, Convert.ToDouble(fieldInfo.GetValue(this)) * Factor);
+                if (fieldInfo.FieldType != typeof(double))
+                {
+                    continue;
+                }
+                //获取成员变量值
+                object obj = fieldInfo.GetValue(this);
+                fieldInfo.SetValue(this, Convert.ToDouble(obj) * Factor);
             }
         }
 
@@ -111,10 +119,18 @@ namespace QUADATIA.CoordLib
         /// <param name="Factor">解密因子</param>
         public void Decrypt(int Factor)
         {
-            foreach (System.Reflection.FieldInfo fieldInfo in this.GetType().GetFields())
+            //获取类成员变量
+            System.Reflection.FieldInfo[] fieldInfos = this.GetType().GetFields();
+            //遍历类成员变量
+            foreach (System.Reflection.FieldInfo fieldInfo in fieldInfos)
             {
-                if (fieldInfo.FieldType == typeof(double))
-                    fieldInfo.SetValue(this, Convert.ToDouble(fieldInfo.GetValue(this)) / Factor);
+                if (fieldInfo.FieldType != typeof(double))
+                {
+                    continue;
+                }
+                //获取成员变量值
+                object obj = fieldInfo.GetValue(this);
+                fieldInfo.SetValue(this, Convert.ToDouble(obj) / Factor);
             }
         }
     }

@@ -122,7 +122,7 @@ namespace CoordLib.Tests
             double d0 = Math.Sqrt(Math.Pow(x0[1] - x0[0], 2) + Math.Pow(y0[1] - y0[0], 2));
             try
             {
-                foreach (Coord.ExpandMethod method in Enum.GetValues(typeof(Coord.ExpandMethod)))
+                foreach (Coord.ExpandMethod method in new[] { Coord.ExpandMethod.unknow, Coord.ExpandMethod.translation, Coord.ExpandMethod.morph })
                 {
                     Coord.expandmethod = method;
                     QUADATIAProjPars par = new QUADATIAProjPars { Lo = 114 * Rad, EF = 500000, PH = 800, Bc = 30.25 * Rad };

@@ -137,6 +137,8 @@ namespace QUADATIA.CoordLib
                 dx = 0.0;
                 dy = 0.0;
                 FromGRS67toGaussstoEOVplane(dB, dL, ref dx, ref dy);
+                if (IsEncrypted == 1)
+                    par.Encrypt(par.EncryptionPWD);
                 return;
             }
 
@@ -159,14 +161,14 @@ namespace QUADATIA.CoordLib
                 UTM_South_Btox(ea, ef, par.PH, par.Bc, dB, dL, par.Lo, ref dx, ref dy);
                 break;
             case ProjectionEnum.Guas3:
-                par.Add = (int)(par.Lo * 180 / 3.141592653589793 / 3);
+                par.Add = (int)Math.Round(par.Lo * 180 / 3.141592653589793 / 3);
                 Gauss_Btox(ea, ef, par.PH, par.Bc, dB, dL, ref H, par.Lo, ref dx, ref dy);
                 break;
             case ProjectionEnum.Web_Mecator:
                 Web_Mecator_Btox(0.0, par.Lo, par.NF, par.EF, ea, dB, dL, ref dx, ref dy);
                 break;
             case ProjectionEnum.Guass6:
-                par.Add = (int)(par.Lo * 180 / 3.141592653589793 + 3) / 6;
+                par.Add = (int)Math.Round(par.Lo * 180 / 3.141592653589793 + 3) / 6;
                 Gauss_Btox(ea, ef, par.PH, par.Bc, dB, dL, ref H, par.Lo, ref dx, ref dy);
                 break;
             case ProjectionEnum.CassiniSoldner:

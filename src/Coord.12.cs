@@ -30,6 +30,8 @@ namespace QUADATIA.CoordLib
                 dB = 0;
                 dL = 0;
                 FromGRS67toGaussstoEOVplane_false(dx, dy, ref dB, ref dL);
+                if (IsEncrypted == 1)
+                    par.Encrypt(par.EncryptionPWD);
                 return;
             }
 
@@ -37,7 +39,7 @@ namespace QUADATIA.CoordLib
             {
                 if (par.Add == 0)
                 {
-                    par.Add = (int)(par.Lo * 180 / Math.PI / 3);
+                    par.Add = (int)Math.Round(par.Lo * 180 / Math.PI / 3);
                     par.Lo = par.Add * 3 * Math.PI / 180.0;
                 }
             }
@@ -45,8 +47,8 @@ namespace QUADATIA.CoordLib
             {
                 if (par.Add == 0)
                 {
-                    par.Add = (int)(par.Lo * 180 / Math.PI + 3) / 6;
-                    par.Lo = par.Add * 6 * Math.PI / 180.0;
+                    par.Add = (int)Math.Round(par.Lo * 180 / Math.PI + 3) / 6;
+                    par.Lo = (par.Add * 6 - 3) * Math.PI / 180.0;
                 }
             }
 

@@ -47,8 +47,6 @@ namespace QUADATIA.CoordLib
             else
                 uc = z / rc * Math.Atan(Math.Sqrt(rho * rho - 1) / Math.Cos(B1)) * Math.Sign(B0);
 
-            x *= Kc;
-            y *= Kc;
             //  第二步
             double v = y * Math.Cos(B2) - x * Math.Sin(B2);
             double u = x * Math.Cos(B2) + y * Math.Sin(B2) + Math.Abs(uc) * Math.Sign(B0);

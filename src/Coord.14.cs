@@ -30,17 +30,17 @@ namespace QUADATIA.CoordLib
                 case ProjectionEnum.Guas3:
                     {
                         bAdd = true;
-                        par.Add = (int)(par.Lo * 180 / Math.PI / 3);
+                        par.Add = (int)Math.Round(par.Lo * 180 / Math.PI / 3);
                         break;
                     }
                 case ProjectionEnum.Guass6:
                     {
                         bAdd = true;
-                        par.Add = (int)(par.Lo * 180 / Math.PI + 3) / 6;
+                        par.Add = (int)Math.Round(par.Lo * 180 / Math.PI + 3) / 6;
                         break;
                     }
                 default:
-                    return;
+                    break;
             }
 
             if (bAdd && par.bAdd)
@@ -76,17 +76,17 @@ namespace QUADATIA.CoordLib
                 case ProjectionEnum.Guas3:
                     {
                         bAdd = true;
-                        par.Add = (int)(par.Lo * 180 / Math.PI / 3);
+                        par.Add = (int)Math.Round(par.Lo * 180 / Math.PI / 3);
                         break;
                     }
                 case ProjectionEnum.Guass6:
                     {
                         bAdd = true;
-                        par.Add = (int)(par.Lo * 180 / Math.PI + 3) / 6;
+                        par.Add = (int)Math.Round(par.Lo * 180 / Math.PI + 3) / 6;
                         break;
                     }
                 default:
-                    return;
+                    break;
             }
 
             if (bAdd && par.bAdd && par.Add != 0)
@@ -172,7 +172,7 @@ namespace QUADATIA.CoordLib
                 else
                 {
                     double b = A * ((f - 1) / f);
-                    e1 = (A * A - b * b) / (b * b);
+                    e1 = (A * A - b * b) / (A * A);
                 }
             }
 
@@ -331,8 +331,6 @@ namespace QUADATIA.CoordLib
                 case ConvertEnum.PolynomialRegression:
                     break;
             }
-            if (IsEncrypted == 1)
-                sPar.Encrypt(sPar.EncryptionPWD);
         }
         #endregion
     }

@@ -276,7 +276,7 @@ namespace QUADATIA.CoordLib
 						{
 							XtoB(datumPar.SEAxis, datumPar.SEOblate, geoX, geoY, geoZ, ref B, ref L, ref H);
 						}
-						if (savedH != -1d)
+						if (savedH != -1d && processingmode == 0)
 						{
 							H = savedH;
 						}

@@ -449,8 +449,8 @@ namespace QUADATIA.CoordLib
             double us = (-vs * Math.Cos(fd) + s * Math.Sin(fd)) / t;
             double v = z * Math.Log((1.0 - us) / (1.0 + us)) / (2.0 * rc);
             double u = z / rc * Math.Atan((s * Math.Cos(fd) + vs * Math.Sin(fd)) / Math.Cos(rc * (L - Li))) - Math.Abs(uc) * Math.Sign(B0);
-            x = (u * Math.Cos(B2) - v * Math.Sin(B2)) / Kc;
-            y = (u * Math.Sin(B2) + v * Math.Cos(B2)) / Kc;
+            x = u * Math.Cos(B2) - v * Math.Sin(B2);
+            y = u * Math.Sin(B2) + v * Math.Cos(B2);
         }
 
         private const double EOV_B0 = 47.0 + 10.0 / 60;             //高斯球切点纬度（度）

@@ -13,12 +13,24 @@ namespace CoordLib.Tests
         [Fact]
         public void BtoX_then_XtoB_returns_the_point()
         {
-            double X = 0, Y = 0, Z = 0, B = 0, L = 0, H = 0;
-            Coord.BtoX(6378245, 298.3, 31.5 * Rad, 117.25 * Rad, 85.4, ref X, ref Y, ref Z);
-            Coord.XtoB(6378245, 298.3, X, Y, Z, ref B, ref L, ref H);
-            Near(31.5 * Rad, B, 1e-12);
-            Near(117.25 * Rad, L, 1e-12);
-            Near(85.4, H, 1e-6);
+            try
+            {
+                //e2formula为1时不在椭球表中的椭球按第一偏心率计算
+                foreach (int formula in new[] { 0, 1 })
+                {
+                    Coord.e2formula = formula;
+                    double X = 0, Y = 0, Z = 0, B = 0, L = 0, H = 0;
+                    Coord.BtoX(6378137, 298.257223563, 31.5 * Rad, 117.25 * Rad, 85.4, ref X, ref Y, ref Z);
+                    Coord.XtoB(6378137, 298.257223563, X, Y, Z, ref B, ref L, ref H);
+                    Near(31.5 * Rad, B, 1e-12);
+                    Near(117.25 * Rad, L, 1e-12);
+                    Near(85.4, H, 1e-6);
+                }
+            }
+            finally
+            {
+                Coord.e2formula = 0;
+            }
         }
 
         [Fact]
@@ -323,14 +335,73 @@ namespace CoordLib.Tests
         }
 
         [Fact]
-        public void AddReelNumber_then_DeleteReelNumber_returns_the_easting()
+        public void Zone_numbers_are_added_and_removed_and_xtoB_finds_the_central_meridian()
         {
-            QUADATIAProjPars par = new QUADATIAProjPars { Lo = 117 * Rad, bAdd = true };
-            double y = 438123.456;
-            Coord.AddReelNumber(Coord.ProjectionEnum.Guas3, par, ref y);
-            Assert.Equal(390438123.456, y, 6);
-            Coord.DeleteReelNumber(Coord.ProjectionEnum.Guas3, par, ref y);
-            Assert.Equal(438123.456, y, 6);
+            //3度带120°为第40带；6度带93°为第16带，中央子午线为6n - 3
+            Coord.ProjectionEnum[] kinds = { Coord.ProjectionEnum.Guas3, Coord.ProjectionEnum.Guass6 };
+            double[] meridians = { 120, 93 };
+            for (int i = 0; i < 2; i++)
+            {
+                QUADATIAProjPars par = new QUADATIAProjPars { Lo = meridians[i] * Rad, EF = 500000, bAdd = true };
+                double H = 0, x = 0, y = 0, B = 0, L = 0, h = 0;
+                Coord.Btox(kinds[i], 6378137, 298.257223563, par, 39.9 * Rad, (meridians[i] - 0.6) * Rad, ref H, ref x, ref y, true, true);
+                double easting = y;
+                Coord.AddReelNumber(kinds[i], par, ref y);
+                Near(new[] { 40, 16 }[i] * 1e7 + easting, y, 1e-3);
+                Coord.DeleteReelNumber(kinds[i], par, ref y);
+                Near(easting, y, 1e-3);
+
+                QUADATIAProjPars fresh = new QUADATIAProjPars { Lo = meridians[i] * Rad, EF = 500000 };
+                Coord.xtoB(kinds[i], 6378137, 298.257223563, fresh, x, easting, 0, ref B, ref L, ref h, true, true);
+                Near(39.9 * Rad, B, 1e-10);
+                Near((meridians[i] - 0.6) * Rad, L, 1e-10);
+                Near(meridians[i] * Rad, fresh.Lo, 1e-12);
+            }
+        }
+
+        [Fact]
+        public void An_encrypted_datum_converts_as_the_plain_one_on_every_call()
+        {
+            QUADATIATempPar temp = Ellipsoids();
+            Coord.ReceiverID = "R100";
+            try
+            {
+                foreach (bool utm in new[] { false, true })
+                {
+                    QUADATIADatumPar plain = GaussDatum(17), secret = GaussDatum(17);
+                    foreach (QUADATIADatumPar datum in new[] { plain, secret })
+                    {
+                        if (utm)
+                        {
+                            datum.nProj = (int)Coord.ProjectionEnum.UTM;
+                            datum.PPs.Lo = 117 * Rad;
+                            datum.PPs.Ko = 0.9996;
+                        }
+                    }
+                    secret.IsEncrypted = 1;
+                    secret.IsLimitDevice = true;
+                    secret.LimitedDeviceID = "R200,R100";
+                    secret.expirDateYear = 2999;
+                    secret.PPs.EncryptionPWD = 3;
+                    secret.PPs.Encrypt(3);
+                    secret.SPs.EncryptionPWD = 3;
+                    secret.SPs.Encrypt(3);
+                    double[] expected = new double[3];
+                    Coord.BLHtoxyh(plain, temp, 30.5 * Rad, 114.7 * Rad, 55.5, ref expected[0], ref expected[1], ref expected[2]);
+                    for (int call = 0; call < 3; call++)
+                    {
+                        double[] r = new double[3];
+                        Coord.BLHtoxyh(secret, temp, 30.5 * Rad, 114.7 * Rad, 55.5, ref r[0], ref r[1], ref r[2]);
+                        for (int k = 0; k < 3; k++)
+                            Near(expected[k], r[k], 1e-6);
+                    }
+                }
+            }
+            finally
+            {
+                Coord.IsEncrypted = 0;
+                Coord.ReceiverID = null;
+            }
         }
     }
 }

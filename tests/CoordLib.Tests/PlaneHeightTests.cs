@@ -168,6 +168,16 @@ namespace CoordLib.Tests
                 double ex = 150 + K * (p[0] * Math.Cos(T) - p[1] * Math.Sin(T)), ey = -90 + K * (p[1] * Math.Cos(T) + p[0] * Math.Sin(T));
                 RoundTrip(datum, ex, ey, hl - Anomaly(Coord.HFixEnum.Pane, datum.HPs, ex, ey));
 
+                //椭球转换与高程拟合同用时反算回到原大地高
+                datum.eConvertMethod = (int)Coord.ConvertEnum.Bursa;
+                datum.SPs = Seven();
+                double x = 0, y = 0, h = 0, B = 0, L = 0, H = 0;
+                Coord.BLHtoxyh(datum, Ellipsoids(), B0, L0, H0, ref x, ref y, ref h);
+                Coord.xyhtoBLH(datum, Ellipsoids(), x, y, h, ref B, ref L, ref H);
+                Near(B0, B, 1e-10);
+                Near(L0, L, 1e-10);
+                Near(H0, H, 1e-4);
+
                 //常数拟合在处理模式1下拟合H - Z，HFixCalus仍给出Z - H
                 ZHDHFixPar par = new ZHDHFixPar();
                 Matrix D = new Matrix();

@@ -96,6 +96,14 @@ namespace CoordLib.Tests
                 new QUADATIAProjPars { Bo = 4 * Rad, Lo = 115 * Rad, Ko = 0.99984, B1 = Dms(53, 18, 56.9537), B2 = Dms(53, 7, 48.3685) },
                 Dms(5, 23, 14.1129), Dms(115, 48, 19.8196), 596562.78, 679245.73, 0.01);
 
+            //斜轴墨卡托（Timbalai 1948 / RSO Borneo (m)，B型），正反算
+            QUADATIAProjPars rso = new QUADATIAProjPars { Bo = 4 * Rad, Lo = 115 * Rad, Ko = 0.99984, B1 = Dms(53, 18, 56.9537), B2 = Dms(53, 7, 48.3685), NF = 442857.65, EF = 590476.87 };
+            AssertGrid(Coord.ProjectionEnum.Mecator_Oblique, 6377298.556, 300.8017, rso, Dms(5, 23, 14.1129), Dms(115, 48, 19.8196), 596562.777, 679245.728, 0.01);
+            double rsoB = 0, rsoL = 0, rsoH = 0;
+            Coord.xtoB(Coord.ProjectionEnum.Mecator_Oblique, 6377298.556, 300.8017, rso, 596562.777, 679245.728, 0, ref rsoB, ref rsoL, ref rsoH, true, true);
+            Near(Dms(5, 23, 14.1129), rsoB, 1e-9);
+            Near(Dms(115, 48, 19.8196), rsoL, 1e-9);
+
             //匈牙利EOV（HD72 / EOV，EPSG:23700），正反算
             double[,] eov = { { 47.4979, 19.0402, 239299.475, 649369.245 }, { 46.25, 20.15, 101175.912, 734937.018 }, { 48.1, 17.3, 307702.012, 519765.867 } };
             for (int i = 0; i < 3; i++)

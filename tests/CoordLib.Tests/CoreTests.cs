@@ -340,6 +340,7 @@ namespace CoordLib.Tests
             //3度带120°为第40带；6度带93°为第16带，中央子午线为6n - 3
             Coord.ProjectionEnum[] kinds = { Coord.ProjectionEnum.Guas3, Coord.ProjectionEnum.Guass6 };
             double[] meridians = { 120, 93 };
+            int[] zones = { 40, 16 };
             for (int i = 0; i < 2; i++)
             {
                 QUADATIAProjPars par = new QUADATIAProjPars { Lo = meridians[i] * Rad, EF = 500000, bAdd = true };
@@ -347,7 +348,7 @@ namespace CoordLib.Tests
                 Coord.Btox(kinds[i], 6378137, 298.257223563, par, 39.9 * Rad, (meridians[i] - 0.6) * Rad, ref H, ref x, ref y, true, true);
                 double easting = y;
                 Coord.AddReelNumber(kinds[i], par, ref y);
-                Near(new[] { 40, 16 }[i] * 1e7 + easting, y, 1e-3);
+                Near(zones[i] * 1e7 + easting, y, 1e-3);
                 Coord.DeleteReelNumber(kinds[i], par, ref y);
                 Near(easting, y, 1e-3);
 

@@ -117,7 +117,7 @@ namespace QUADATIA.CoordLib
 					{
 						xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.SEAxis, datumPar.SEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 					}
-					if (datumPar.nProj != 0 && datumPar.nPlaneMethod != 1 && datumPar.nProj != 2)
+					if (datumPar.nProj != 0 && datumPar.nProj != 1 && datumPar.nProj != 2)
 					{
 						H = h;
 					}

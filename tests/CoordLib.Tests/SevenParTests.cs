@@ -124,6 +124,14 @@ namespace CoordLib.Tests
                     Near(p.H, H, 1e-3);
                 }
 
+                //非高斯投影：xyhtoBLH取转换后的高程，与平面转换方法无关
+                rotated.nProj = (int)Coord.ProjectionEnum.UTM;
+                rotated.nPlaneMethod = 1;
+                double ux = 0, uy = 0, uh = 0, uB = 0, uL = 0, uH = 0;
+                Coord.BLHtoxyh(rotated, Ellipsoids(), oneStep[0].B, oneStep[0].L, oneStep[0].H, ref ux, ref uy, ref uh);
+                Coord.xyhtoBLH(rotated, Ellipsoids(), ux, uy, uh, ref uB, ref uL, ref uH);
+                Near(oneStep[0].H, uH, 1e-3);
+
                 Assert.False(Coord.GetSevenPar(linear, Coord.ConvertEnum.None, Coord.ProjectionEnum.Guas3, proj, 6378137, 298.257223563, 6378245, 298.3, ref modensky));
             }
             finally

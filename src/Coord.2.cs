@@ -77,6 +77,7 @@ namespace QUADATIA.CoordLib
 				string dataPath = (string)Application.StartupPath;
 
 				InitGrid(datumPar.pBFixGrid, 4);
+				datumPar.pBFixGrid.FilePath = "";
 				if (File.Exists(dataPath + GetString(128) + datumPar.BGridFile))
 				{
 					datumPar.pBFixGrid.FilePath = (string)dataPath + GetString(128) + datumPar.BGridFile;
@@ -90,6 +91,7 @@ namespace QUADATIA.CoordLib
 				B += dB;
 
 				InitGrid(datumPar.pLFixGrid, 4);
+				datumPar.pLFixGrid.FilePath = "";
 				if (File.Exists(dataPath + GetString(128) + datumPar.LGridFile))
 				{
 					datumPar.pLFixGrid.FilePath = (string)dataPath + GetString(128) + datumPar.LGridFile;
@@ -101,7 +103,7 @@ namespace QUADATIA.CoordLib
 				double dL = GetGridValue(datumPar.pLFixGrid, B, L);
 				dL = dL / 10000d / 3600d / 180d * Math.PI;
 				L += dL;
-				fixGridApplied = true;
+				fixGridApplied = File.Exists(datumPar.pBFixGrid.FilePath) && File.Exists(datumPar.pLFixGrid.FilePath);
 			}
 
 			if (!fixGridApplied)

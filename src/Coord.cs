@@ -110,6 +110,7 @@ namespace QUADATIA.CoordLib
                 string gridPath = Application.StartupPath;
 
                 InitGrid(datumPar.pBFixGrid, 4);
+                datumPar.pBFixGrid.FilePath = "";
                 if (File.Exists(gridPath + GetString(128) + datumPar.BGridFile))
                 {
                     datumPar.pBFixGrid.FilePath = gridPath + GetString(128) + datumPar.BGridFile;
@@ -124,6 +125,7 @@ namespace QUADATIA.CoordLib
                 correctedB = inputB - dB;
 
                 InitGrid(datumPar.pLFixGrid, 4);
+                datumPar.pLFixGrid.FilePath = "";
                 if (File.Exists(gridPath + GetString(128) + datumPar.LGridFile))
                 {
                     datumPar.pLFixGrid.FilePath = gridPath + GetString(128) + datumPar.LGridFile;
@@ -140,7 +142,11 @@ namespace QUADATIA.CoordLib
                 Btox(proj, dstAxis, dstOblate, datumPar.PPs,
                                correctedB, correctedL, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
 
-                isGridProjected = true;
+                isGridProjected = File.Exists(datumPar.pBFixGrid.FilePath) && File.Exists(datumPar.pLFixGrid.FilePath);
+                if (!isGridProjected)
+                {
+                    H = inputH;     //格网文件缺失时按基准转换，还原投影改变的高程
+                }
             }
 
             //源椭球上的投影坐标
@@ -408,6 +414,7 @@ namespace QUADATIA.CoordLib
                     InitGrid(datumPar.pHFixGrid, 4);
                 }
 
+                datumPar.pHFixGrid.FilePath = "";
                 if (File.Exists(heightGridPath + GetString(128) + datumPar.HGridFile))
                 {
                     datumPar.pHFixGrid.FilePath = heightGridPath + GetString(128) + datumPar.HGridFile;

@@ -88,6 +88,7 @@ namespace QUADATIA.CoordLib
                 string currentDir = Application.StartupPath;
 
                 InitGrid(datumPar.pBFixGrid, 4);
+                datumPar.pBFixGrid.FilePath = "";
                 if (File.Exists(currentDir + GetString(128) + datumPar.BGridFile))
                 {
                     datumPar.pBFixGrid.FilePath = currentDir + GetString(128) + datumPar.BGridFile;
@@ -101,6 +102,7 @@ namespace QUADATIA.CoordLib
                 correctedB = gridB - dB;
 
                 InitGrid(datumPar.pLFixGrid, 4);
+                datumPar.pLFixGrid.FilePath = "";
                 if (File.Exists(currentDir + GetString(128) + datumPar.LGridFile))
                 {
                     datumPar.pLFixGrid.FilePath = currentDir + GetString(128) + datumPar.LGridFile;
@@ -124,7 +126,11 @@ namespace QUADATIA.CoordLib
                         ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                 }
 
-                usedBLGrid = true;
+                usedBLGrid = File.Exists(datumPar.pBFixGrid.FilePath) && File.Exists(datumPar.pLFixGrid.FilePath);
+                if (!usedBLGrid)
+                {
+                    H = inputH;     //格网文件缺失时按基准转换，还原投影改变的高程
+                }
             }
 
             if (datumPar.nVersion < 17)
@@ -445,6 +451,7 @@ namespace QUADATIA.CoordLib
                         InitGrid(datumPar.pHFixGrid, 4);
                     }
 
+                    datumPar.pHFixGrid.FilePath = "";
                     if (File.Exists(currentDir + GetString(128) + hGridFile))
                     {
                         datumPar.pHFixGrid.FilePath = currentDir + GetString(128) + hGridFile;

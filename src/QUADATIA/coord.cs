@@ -96,6 +96,7 @@ namespace QUADATIA
                     fullpath = Application.StartupPath;
 
                     InitGrid(datumPar.pBFixGrid, 4);
+                    datumPar.pBFixGrid.FilePath = "";
                     if (File.Exists(fullpath + GetString(128) + datumPar.BGridFile))
                         datumPar.pBFixGrid.FilePath = fullpath + GetString(128) + datumPar.BGridFile;
                     else if (File.Exists(fullpath + GetString(150) + datumPar.BGridFile))
@@ -106,6 +107,7 @@ namespace QUADATIA
                     B54 = B0 - dB;
 
                     InitGrid(datumPar.pLFixGrid, 4);
+                    datumPar.pLFixGrid.FilePath = "";
                     if (File.Exists(fullpath + GetString(128) + datumPar.LGridFile))
                         datumPar.pLFixGrid.FilePath = fullpath + GetString(128) + datumPar.LGridFile;
                     else if (File.Exists(fullpath + GetString(150) + datumPar.LGridFile))
@@ -120,7 +122,9 @@ namespace QUADATIA
                     else
                         Btox((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, B54, L54, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
 
-                    BLGridFixed = true;
+                    BLGridFixed = File.Exists(datumPar.pBFixGrid.FilePath) && File.Exists(datumPar.pLFixGrid.FilePath);
+                    if (!BLGridFixed)
+                        H = H0;     //格网文件缺失时按基准转换，还原投影改变的高程
                 }
 
                 if (datumPar.nVersion >= 17)
@@ -390,6 +394,7 @@ namespace QUADATIA
                     else if (ext == GetString(196))
                         InitGrid(datumPar.pHFixGrid, 4);
 
+                    datumPar.pHFixGrid.FilePath = "";
                     if (File.Exists(fullpath + GetString(128) + datumPar.HGridFile))
                         datumPar.pHFixGrid.FilePath = fullpath + GetString(128) + datumPar.HGridFile;
                     else if (File.Exists(fullpath + GetString(150) + datumPar.HGridFile))

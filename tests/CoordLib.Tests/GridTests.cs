@@ -91,6 +91,24 @@ namespace CoordLib.Tests
                 //节点只读入一次：文件内容改变而路径不变时结果不变
                 WriteGrid(bFile, 30, 114, 0.5, 2, 1);
                 Assert.Equal(r, Forward(datum));
+
+                //格网文件缺失：不沿用先前的格网，按基准转换（三个重载及反算，含投影面高程）
+                QUADATIADatumPar plain = GaussDatum(17);
+                foreach (QUADATIADatumPar d in new[] { plain, datum })
+                {
+                    d.PPs.bAdd = false;
+                    d.PPs.PH = 100;
+                    d.PPs.Bc = B0;
+                }
+                datum.BGridFile = "missing.grd";
+                double[] expected = Forward(plain), r2 = new double[3], r3 = new double[3];
+                double e = 0, b = 0, l = 0;
+                Coord.BLHtoxyh(datum, Ellipsoids(), B0, L0, H0, ref r2[0], ref r2[1], ref r2[2], ref e);
+                Coord.BLHtoxyh(datum, Ellipsoids(), B0, L0, H0, ref r3[0], ref r3[1], ref r3[2], ref b, ref l, ref e);
+                Assert.Equal(expected, Forward(datum));
+                Assert.Equal(expected, r2);
+                Assert.Equal(expected, r3);
+                Backward(datum, expected, 1e-10);
             }
             finally
             {
@@ -185,6 +203,10 @@ namespace CoordLib.Tests
                     double[] r = Forward(datum);
                     Near(H0 - Bilinear(0.6, 1.4) * 1e-4, r[2], 1e-9);
                     Backward(datum, r, 1e-10);
+
+                    //换成缺失的文件：不沿用先前的格网
+                    datum.HGridFile = "missing." + extension;
+                    Assert.Equal(Forward(GaussDatum(17)), Forward(datum));
                 }
             }
             finally

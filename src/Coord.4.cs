@@ -12,6 +12,7 @@ namespace QUADATIA.CoordLib
         public static ZHDHFixPar GetHFixParPolyCurve(QUADATIACalusH[] iXYHh, ref double rms, ref double sigma, ref Algorithm.Matrix D)
         {
 
+            iXYHh = (QUADATIACalusH[])iXYHh.Clone();    //在副本上改写，不改动调用者的点
             int n = iXYHh.Length;
             Algorithm.Matrix A = new Algorithm.Matrix(n, 1);
 
@@ -140,6 +141,7 @@ namespace QUADATIA.CoordLib
             double sumP = 0;
             Matrix Q;
 
+            points = ((QUADATIACalusH[])points).Clone();    //在副本上平移，不改动调用者的点
             n = ((System.Array)points).Length;
             x0 = ((QUADATIACalusH[])points)[n - 1].X;
             y0 = ((QUADATIACalusH[])points)[n - 1].Y;

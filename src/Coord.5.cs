@@ -14,6 +14,7 @@ namespace QUADATIA.CoordLib
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static ZHDHFixPar CurveFit(QUADATIACalusH[] pXYZArray, ref double rms, ref double sigma, ref Algorithm.Matrix D)
 		{
+			pXYZArray = (QUADATIACalusH[])pXYZArray.Clone();	//在副本上平移，不改动调用者的点
 			int n = pXYZArray.Length;
 			double[] x = new double[6];
 			double x0 = pXYZArray[n - 1].X;

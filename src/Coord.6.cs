@@ -111,6 +111,7 @@ namespace QUADATIA.CoordLib
                 {
                     return false;
                 }
+                Array.Resize(ref pXYZArray, nUsed);    //只取前nUsed个点参与拟合
 
                 int col = 0;
                 switch (Model)

@@ -198,7 +198,9 @@ namespace CoordLib.Tests
             for (int m = 0; m < 3; m++)
             {
                 ZHDHFixPar par = new ZHDHFixPar();
-                Assert.True(Coord.GetHFixPar(HeightPoints(surfaces[m]), 8, models[m], ref par));
+                QUADATIACalusH[] pts = HeightPoints(surfaces[m]), nine = HeightPoints(surfaces[m]);
+                Array.Resize(ref nine, 9);  //第9点偏离曲面，nUsed为8时不参与拟合
+                Assert.True(Coord.GetHFixPar(nine, 8, models[m], ref par));
                 Near(surfaces[m][0], par.A, 1e-6);
                 if (m > 0)
                 {
@@ -210,9 +212,10 @@ namespace CoordLib.Tests
 
                 Matrix D = new Matrix();
                 double rms = 0, sigma = 0, sig = 0;
-                Assert.True(Coord.GetHFixPar(HeightPoints(surfaces[m]), models[m], ref par, ref D, ref rms, ref sigma));
+                Assert.True(Coord.GetHFixPar(pts, models[m], ref par, ref D, ref rms, ref sigma));
                 Near(0, rms, 1e-4);
-                foreach (QUADATIACalusH p in HeightPoints(surfaces[m]))
+                //拟合不改动调用者的点
+                foreach (QUADATIACalusH p in pts)
                     Near(p.Z - p.H, Coord.HFixCalus(models[m], par, p.X, p.Y, D, ref sig), 1e-4);
             }
             ZHDHFixPar none = new ZHDHFixPar();
@@ -233,6 +236,7 @@ namespace CoordLib.Tests
             double rms = 0, sigma = 0;
             Matrix D = new Matrix();
             ZHDHFixPar par = Coord.GetHFixParPolyCurve(pts, ref rms, ref sigma, ref D);
+            Assert.Equal(HeightPoints(new double[6])[0].X, pts[0].X);
             Near(8.5, par.A, 1e-6);
             Near(3e-4, par.B, 1e-9);
             Near(-2e-7, par.C, 1e-12);

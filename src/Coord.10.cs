@@ -55,7 +55,10 @@ namespace QUADATIA.CoordLib
                 rotated[i].Z = points[i].h;
             }
 
-            GetSixPar(count, rotated, projected, ref sevenPar);
+            if (!GetSixPar(count, rotated, projected, ref sevenPar))
+            {
+                return false;
+            }
             sevenPar.WZ = -rotation;
 
             double sum = 0d;
@@ -122,7 +125,7 @@ namespace QUADATIA.CoordLib
 
             if (LeastSquareSolve(matrix, count * 3, 7, values, work) == 0)
             {
-                return true;
+                return false;
             }
 
             fPar.DX = values[0];
@@ -164,7 +167,7 @@ namespace QUADATIA.CoordLib
 
             if (LeastSquareSolve(matrix, count * 3, 3, values, work) == 0)
             {
-                return true;
+                return false;
             }
 
             par.DX = values[0];
@@ -220,7 +223,7 @@ namespace QUADATIA.CoordLib
 
             if (LeastSquareSolve(matrix, count * 3, 6, values, work) == 0)
             {
-                return true;
+                return false;
             }
 
             par.DX = values[0];

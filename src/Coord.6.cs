@@ -223,8 +223,9 @@ namespace QUADATIA.CoordLib
                 par.Kl = pZArray[2] * 1000000;
                 par.N0 = XTemp;
                 par.E0 = YTemp;
+                return true;
             }
-            return true;
+            return false;
         }
 
         ///<summary>

@@ -77,7 +77,7 @@ namespace QUADATIA.CoordLib
             ai = ae + af;
             if (ah == 0 || ai == 0)
             {
-                return true;
+                return false;
             }
             a = Math.Atan2(ag, ah);
             f = Math.Sqrt(ag * ag + ah * ah) / ai;

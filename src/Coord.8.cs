@@ -161,7 +161,7 @@ namespace QUADATIA.CoordLib
 
                 if (0 == t17 || 0 == t18)
                 {
-                    return true;
+                    return false;
                 }
 
                 //求解旋转角与尺度比

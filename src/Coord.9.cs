@@ -67,7 +67,7 @@ namespace QUADATIA.CoordLib
 			double squareSum = sumSXSX + sumSYSY;
 			if (denominator == 0.0 || squareSum == 0.0)
 			{
-				return true;
+				return false;
 			}
 
 			double rotation = Math.Atan2(numerator, denominator);
@@ -93,7 +93,7 @@ namespace QUADATIA.CoordLib
 			int columns = 2;
 			if (LeastSquareSolve(design, rows, columns, residual, normal) == 0)
 			{
-				return true;
+				return false;
 			}
 
 			fourPar.DX = shiftX;
@@ -167,7 +167,7 @@ namespace QUADATIA.CoordLib
 			double squareSum = sumSXSX + sumSYSY;
 			if (denominator == 0.0 || squareSum == 0.0)
 			{
-				return true;
+				return false;
 			}
 
 			double rotation = Math.Atan2(numerator, denominator);

@@ -306,9 +306,9 @@ namespace QUADATIA.CoordLib
             Double Y0 = sPar.Y0;
             Double Z0 = sPar.Z0;
             Double[] A = new Double[] {
-                         1 + Scale, WZ, -WY,
-                        -WZ, 1 + Scale, WX,
-                         WY, -WX, 1 + Scale };
+                         1 + Scale, (1 + Scale) * WZ, -(1 + Scale) * WY,
+                        -(1 + Scale) * WZ, 1 + Scale, (1 + Scale) * WX,
+                         (1 + Scale) * WY, -(1 + Scale) * WX, 1 + Scale };
             Double[] B = new Double[] { X - DX - X0, Y - DY - Y0, Z - DZ - Z0 };
             Int32[] ID = new Int32[3];
             if (LUp9(A, 3, B, ID))

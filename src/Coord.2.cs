@@ -103,7 +103,7 @@ namespace QUADATIA.CoordLib
 				double dL = GetGridValue(datumPar.pLFixGrid, B, L);
 				dL = dL / 10000d / 3600d / 180d * Math.PI;
 				L += dL;
-				fixGridApplied = File.Exists(datumPar.pBFixGrid.FilePath) && File.Exists(datumPar.pLFixGrid.FilePath);
+				fixGridApplied = datumPar.pBFixGrid.FilePath != "" && datumPar.pLFixGrid.FilePath != "";
 			}
 
 			if (!fixGridApplied)

@@ -142,7 +142,7 @@ namespace QUADATIA.CoordLib
                 Btox(proj, dstAxis, dstOblate, datumPar.PPs,
                                correctedB, correctedL, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
 
-                isGridProjected = File.Exists(datumPar.pBFixGrid.FilePath) && File.Exists(datumPar.pLFixGrid.FilePath);
+                isGridProjected = datumPar.pBFixGrid.FilePath != "" && datumPar.pLFixGrid.FilePath != "";
                 if (!isGridProjected)
                 {
                     H = inputH;     //格网文件缺失时按基准转换，还原投影改变的高程

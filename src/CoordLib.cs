@@ -126,7 +126,7 @@ namespace QUADATIA.CoordLib
                         ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
                 }
 
-                usedBLGrid = File.Exists(datumPar.pBFixGrid.FilePath) && File.Exists(datumPar.pLFixGrid.FilePath);
+                usedBLGrid = datumPar.pBFixGrid.FilePath != "" && datumPar.pLFixGrid.FilePath != "";
                 if (!usedBLGrid)
                 {
                     H = inputH;     //格网文件缺失时按基准转换，还原投影改变的高程

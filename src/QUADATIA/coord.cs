@@ -122,7 +122,7 @@ namespace QUADATIA
                     else
                         Btox((ProjectionEnum)datumPar.nProj, tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, datumPar.PPs, B54, L54, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
 
-                    BLGridFixed = File.Exists(datumPar.pBFixGrid.FilePath) && File.Exists(datumPar.pLFixGrid.FilePath);
+                    BLGridFixed = datumPar.pBFixGrid.FilePath != "" && datumPar.pLFixGrid.FilePath != "";
                     if (!BLGridFixed)
                         H = H0;     //格网文件缺失时按基准转换，还原投影改变的高程
                 }

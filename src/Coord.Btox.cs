@@ -3,11 +3,8 @@ namespace QUADATIA.CoordLib
 {
     public partial class Coord
     {
-        // Methods
-        private static int QRDecompose(object a, int m, int n, object q)
+        private static int QRDecompose(double[] mat, int m, int n, double[] orth)
         {
-            double[] mat = (double[])a;
-            double[] orth = (double[])q;
             int i, j, k, l, p, nn, jj;
             double u, alpha, w, t;
 
@@ -115,21 +112,21 @@ namespace QUADATIA.CoordLib
 
             if (dL > 0)
             {
-                turns = (int)(dL / (2 * 3.141592653589793));
-                dL -= turns * 2 * 3.141592653589793;
+                turns = (int)(dL / (2 * Math.PI));
+                dL -= turns * 2 * Math.PI;
             }
             else
             {
-                turns = (int)(dL / -(2 * 3.141592653589793));
-                dL += turns * 2 * 3.141592653589793;
+                turns = (int)(dL / -(2 * Math.PI));
+                dL += turns * 2 * Math.PI;
             }
 
-            if (Math.Abs(dL - par.Lo) > 3.141592653589793)
+            if (Math.Abs(dL - par.Lo) > Math.PI)
             {
                 if (dL > 0)
-                    dL -= 2 * 3.141592653589793;
+                    dL -= 2 * Math.PI;
                 else
-                    dL += 2 * 3.141592653589793;
+                    dL += 2 * Math.PI;
             }
 
             if (nModel == ProjectionEnum.Hungarian)
@@ -161,14 +158,14 @@ namespace QUADATIA.CoordLib
                 UTM_South_Btox(ea, ef, par.PH, par.Bc, dB, dL, par.Lo, ref dx, ref dy);
                 break;
             case ProjectionEnum.Guas3:
-                par.Add = (int)Math.Round(par.Lo * 180 / 3.141592653589793 / 3);
+                par.Add = (int)Math.Round(par.Lo * 180 / Math.PI / 3);
                 Gauss_Btox(ea, ef, par.PH, par.Bc, dB, dL, ref H, par.Lo, ref dx, ref dy);
                 break;
             case ProjectionEnum.Web_Mecator:
                 Web_Mecator_Btox(0.0, par.Lo, par.NF, par.EF, ea, dB, dL, ref dx, ref dy);
                 break;
             case ProjectionEnum.Guass6:
-                par.Add = (int)Math.Round(par.Lo * 180 / 3.141592653589793 + 3) / 6;
+                par.Add = (int)Math.Round(par.Lo * 180 / Math.PI + 3) / 6;
                 Gauss_Btox(ea, ef, par.PH, par.Bc, dB, dL, ref H, par.Lo, ref dx, ref dy);
                 break;
             case ProjectionEnum.CassiniSoldner:

@@ -1,6 +1,4 @@
 using System;
-using System.Windows.Forms;
-using QUADATIA;
 using Algorithm;
 
 namespace QUADATIA.CoordLib
@@ -188,7 +186,7 @@ namespace QUADATIA.CoordLib
             Matrix LGI = new Matrix(array);
             Matrix ELEV_LIST = new Matrix(3, 1, B);
             new LEquations(LGI, ELEV_LIST).GetRootsetGinv(SigmaXX, V, RowM, MaxCorrectIndex, 0.0000000001);
-            Double[] outResult = (Double[])SigmaXX.ToArray();
+            Double[] outResult = SigmaXX.ToArray();
             X = outResult[0];
             Y = outResult[1];
             Z = outResult[2];

@@ -203,12 +203,12 @@ namespace QUADATIA.CoordLib
             double A = 0.0;
             if (X > 0)
             {
-                if (Y > 0) A = (double)(Math.Atan(Y / X)); //+0*PI
+                if (Y > 0) A = Math.Atan(Y / X); //+0*PI
             }
             else if (X < 0)
             {
-                if (Y >= 0) A = (double)(Math.PI + Math.Atan(Y / X));
-                else if (Y < 0) A = (double)(Math.PI + Math.Atan(Y / X));
+                if (Y >= 0) A = Math.PI + Math.Atan(Y / X);
+                else if (Y < 0) A = Math.PI + Math.Atan(Y / X);
 
             }
             else if (X == 0)
@@ -217,18 +217,18 @@ namespace QUADATIA.CoordLib
                 else if (Y != 0)
                 {
                     if (Y > 0)
-                        A = (double)(Math.PI / 2);
+                        A = Math.PI / 2;
                 }
             }
             if (X == 0)
             {
                 if (Y < 0)
-                    A = (double)(3 * Math.PI / 2);
+                    A = 3 * Math.PI / 2;
             }
             if (X > 0)
             {
                 if (Y < 0)
-                    A = (double)(2 * Math.PI + Math.Atan(Y / X));
+                    A = 2 * Math.PI + Math.Atan(Y / X);
                 else if (Y == 0)
                     A = 0;
             }
@@ -246,21 +246,21 @@ namespace QUADATIA.CoordLib
             double A = 0.0;
             if (X > 0)
             {
-                if (Y > 0) A = (double)(Math.Atan(Y / X));
-                else if (Y < 0) A = (double)(2 * Math.PI + Math.Atan(Y / X));
+                if (Y > 0) A = Math.Atan(Y / X);
+                else if (Y < 0) A = 2 * Math.PI + Math.Atan(Y / X);
             }
             else if (X < 0)
             {
-                if (Y > 0) A = (double)(Math.PI + Math.Atan(Y / X));
-                else if (Y < 0) A = (double)(Math.PI + Math.Atan(Y / X));
+                if (Y > 0) A = Math.PI + Math.Atan(Y / X);
+                else if (Y < 0) A = Math.PI + Math.Atan(Y / X);
                 else if (Y == 0) A = Math.PI;
             }
             else if (X == 0)
             {
                 if (Y > 0)
-                    A = (double)(Math.PI / 2);
+                    A = Math.PI / 2;
                 else if (Y < 0)
-                    A = (double)(3 * Math.PI / 2);
+                    A = 3 * Math.PI / 2;
             }
             if (A > Math.PI)
                 A = -(2 * Math.PI - A);
@@ -285,7 +285,7 @@ namespace QUADATIA.CoordLib
                     A = -Math.PI / 2;
             }
             else
-                A = (double)(Math.Atan(Y / X));
+                A = Math.Atan(Y / X);
             return A;
         }
 

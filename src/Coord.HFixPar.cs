@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Algorithm;
-using System.Windows.Forms;
 
 namespace QUADATIA.CoordLib
 {
@@ -130,26 +129,26 @@ namespace QUADATIA.CoordLib
         #endregion
 
         #region 拟合高度异常
-        private static ZHDHFixPar GenerateSplineFittingPar(object points, ref double rms, ref double sigma, ref Matrix D)
+        private static ZHDHFixPar GenerateSplineFittingPar(QUADATIACalusH[] points, ref double rms, ref double sigma, ref Matrix D)
         {
             int n;
             Matrix A;
             double x0, y0;
-            System.Collections.Generic.List<Matrix> A0 = new System.Collections.Generic.List<Matrix>();
+            List<Matrix> A0 = new List<Matrix>();
             double[] x;
             double sum = 0;
             double sumP = 0;
             Matrix Q;
 
-            points = ((QUADATIACalusH[])points).Clone();    //在副本上平移，不改动调用者的点
-            n = ((System.Array)points).Length;
-            x0 = ((QUADATIACalusH[])points)[n - 1].X;
-            y0 = ((QUADATIACalusH[])points)[n - 1].Y;
+            points = (QUADATIACalusH[])points.Clone();    //在副本上平移，不改动调用者的点
+            n = points.Length;
+            x0 = points[n - 1].X;
+            y0 = points[n - 1].Y;
 
             for (int i = 0; i < n; i++)
             {
-                ((QUADATIACalusH[])points)[i].X = ((QUADATIACalusH[])points)[i].X - x0;
-                ((QUADATIACalusH[])points)[i].Y = ((QUADATIACalusH[])points)[i].Y - y0;
+                points[i].X = points[i].X - x0;
+                points[i].Y = points[i].Y - y0;
             }
 
             x = new double[3];
@@ -180,9 +179,9 @@ namespace QUADATIA.CoordLib
                 for (int j = 0; j < n; j++)
                 {
                     A4.SetElement(0, 0, 1);
-                    A4.SetElement(0, 1, ((QUADATIACalusH[])points)[j].X);
-                    A4.SetElement(0, 2, ((QUADATIACalusH[])points)[j].Y);
-                    A5.SetElement(0, 0, ((QUADATIACalusH[])points)[j].Z - ((QUADATIACalusH[])points)[j].H - (A4[0, 0] * x[0] +
+                    A4.SetElement(0, 1, points[j].X);
+                    A4.SetElement(0, 2, points[j].Y);
+                    A5.SetElement(0, 0, points[j].Z - points[j].H - (A4[0, 0] * x[0] +
                         A4[0, 1] * x[1] + A4[0, 2] * x[2]));
 
                     sum += (A5.Transpose() * A5)[0, 0];

@@ -50,13 +50,13 @@ namespace QUADATIA.CoordLib
 						//一维格网使用基准面的中央子午线
 						datumPar.pXYZGrid2.CM = datumPar.PPs.Lo;
 
-						if (Grid.GridFixXYZ(datumPar.pXYZGrid2, x, y, ref FixY, ref FixX, ref FixH) != -1.0)
+						if (Grid.GridFixXYZ(datumPar.pXYZGrid2, x, y, ref FixY, ref FixX, ref FixH) != -1)
 						{
 							xa -= FixX;
 							ya -= FixY;
 						}
 
-						if (Grid.GridFixXYZ(datumPar.pXYZGrid2, xa, ya, ref FixY, ref FixX, ref FixH) != -1.0)
+						if (Grid.GridFixXYZ(datumPar.pXYZGrid2, xa, ya, ref FixY, ref FixX, ref FixH) != -1)
 						{
 							x -= FixX;
 							y -= FixY;

@@ -1,21 +1,18 @@
 using System;
-using System.Windows.Forms;
 
 namespace QUADATIA.CoordLib
 {
 	public partial class Coord
 	{
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private static bool CalcTGOFourPar(object points, int pointCount, ref ZHDTGOFourPar fourPar)
+		private static bool CalcTGOFourPar(QUADATIACalusFour[] source, int count, ref ZHDTGOFourPar fourPar)
 		{
-			int count = pointCount;
 			if (count < 2)
 			{
 				return false;
 			}
 
-			QUADATIACalusFour[] source = (QUADATIACalusFour[])points;
-			QUADATIACalusFour[] centered = new QUADATIACalusFour[pointCount];
+			QUADATIACalusFour[] centered = new QUADATIACalusFour[count];
 
 			double meanSX = 0.0;
 			double meanSY = 0.0;
@@ -106,16 +103,14 @@ namespace QUADATIA.CoordLib
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		private static bool CalcFreeFourPar(object points, int pointCount, ref QUADATIAFreeFourPar fourPar)
+		private static bool CalcFreeFourPar(QUADATIACalusFour[] source, int count, ref QUADATIAFreeFourPar fourPar)
 		{
-			int count = pointCount;
 			if (count < 2)
 			{
 				return false;
 			}
 
-			QUADATIACalusFour[] source = (QUADATIACalusFour[])points;
-			QUADATIACalusFour[] centered = new QUADATIACalusFour[pointCount];
+			QUADATIACalusFour[] centered = new QUADATIACalusFour[count];
 
 			double meanSX = 0.0;
 			double meanSY = 0.0;

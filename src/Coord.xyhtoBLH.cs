@@ -32,12 +32,12 @@ namespace QUADATIA.CoordLib
 				double gridX = x;
 				double gridY = y;
 				InitGrid(datumPar.pXYZGrid2, datumPar.nGridType);
-				if (Grid.GridFixXYZ(datumPar.pXYZGrid2, x, y, ref dy, ref dx, ref dh) != -1d)
+				if (Grid.GridFixXYZ(datumPar.pXYZGrid2, x, y, ref dy, ref dx, ref dh) != -1)
 				{
 					gridX -= dx;
 					gridY -= dy;
 				}
-				if (Grid.GridFixXYZ(datumPar.pXYZGrid2, gridX, gridY, ref dy, ref dx, ref dh) != -1d)
+				if (Grid.GridFixXYZ(datumPar.pXYZGrid2, gridX, gridY, ref dy, ref dx, ref dh) != -1)
 				{
 					x -= dx;
 					y -= dy;
@@ -52,12 +52,12 @@ namespace QUADATIA.CoordLib
 				double dx = 0d;
 				double dy = 0d;
 				InitGrid(datumPar.pXYGrid2, datumPar.nGridType);
-				if (Grid.GridFixXY(datumPar.pXYGrid2, x, y, ref dy, ref dx) != -1d)
+				if (Grid.GridFixXY(datumPar.pXYGrid2, x, y, ref dy, ref dx) != -1)
 				{
 					gridX -= dx;
 					gridY -= dy;
 				}
-				if (Grid.GridFixXY(datumPar.pXYGrid2, gridX, gridY, ref dy, ref dx) != -1d)
+				if (Grid.GridFixXY(datumPar.pXYGrid2, gridX, gridY, ref dy, ref dx) != -1)
 				{
 					x -= dx;
 					y -= dy;
@@ -74,17 +74,17 @@ namespace QUADATIA.CoordLib
 				{
 					xtoB((Coord.ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, x, y, h, ref B, ref L, ref H, datumPar.PPs.North, datumPar.PPs.Eath);
 				}
-				string dataPath = (string)Application.StartupPath;
+				string dataPath = Application.StartupPath;
 
 				InitGrid(datumPar.pBFixGrid, 4);
 				datumPar.pBFixGrid.FilePath = "";
 				if (File.Exists(dataPath + GetString(128) + datumPar.BGridFile))
 				{
-					datumPar.pBFixGrid.FilePath = (string)dataPath + GetString(128) + datumPar.BGridFile;
+					datumPar.pBFixGrid.FilePath = dataPath + GetString(128) + datumPar.BGridFile;
 				}
 				else if (File.Exists(dataPath + GetString(150) + datumPar.BGridFile))
 				{
-					datumPar.pBFixGrid.FilePath = (string)dataPath + GetString(150) + datumPar.BGridFile;
+					datumPar.pBFixGrid.FilePath = dataPath + GetString(150) + datumPar.BGridFile;
 				}
 				double dB = GetGridValue(datumPar.pBFixGrid, B, L);
 				dB = dB / 10000d / 3600d / 180d * Math.PI;
@@ -94,11 +94,11 @@ namespace QUADATIA.CoordLib
 				datumPar.pLFixGrid.FilePath = "";
 				if (File.Exists(dataPath + GetString(128) + datumPar.LGridFile))
 				{
-					datumPar.pLFixGrid.FilePath = (string)dataPath + GetString(128) + datumPar.LGridFile;
+					datumPar.pLFixGrid.FilePath = dataPath + GetString(128) + datumPar.LGridFile;
 				}
 				else if (File.Exists(dataPath + GetString(150) + datumPar.LGridFile))
 				{
-					datumPar.pLFixGrid.FilePath = (string)dataPath + GetString(150) + datumPar.LGridFile;
+					datumPar.pLFixGrid.FilePath = dataPath + GetString(150) + datumPar.LGridFile;
 				}
 				double dL = GetGridValue(datumPar.pLFixGrid, B, L);
 				dL = dL / 10000d / 3600d / 180d * Math.PI;
@@ -152,7 +152,7 @@ namespace QUADATIA.CoordLib
 							double dx = 0d;
 							double dy = 0d;
 							InitGrid(datumPar.pXYGrid, datumPar.nGridType);
-							if (Grid.GridFixXY(datumPar.pXYGrid, x, y, ref dy, ref dx) != -1d)
+							if (Grid.GridFixXY(datumPar.pXYGrid, x, y, ref dy, ref dx) != -1)
 							{
 								x -= dx;
 								y -= dy;
@@ -333,7 +333,7 @@ namespace QUADATIA.CoordLib
 				}
 			}
 
-			if (datumPar.nHeightMethod == 3 && !(datumPar.UserType > 1) && datumPar.pHFixGrid.FilePath != "" && File.Exists(datumPar.pHFixGrid.FilePath))
+			if (datumPar.nHeightMethod == 3 && datumPar.UserType <= 1 && datumPar.pHFixGrid.FilePath != "" && File.Exists(datumPar.pHFixGrid.FilePath))
 			{
 				double heightCorrection = GetGridValue(datumPar.pHFixGrid, B, L);
 				H = heightCorrection + h;

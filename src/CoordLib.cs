@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using QUADATIA.CoordLib;
 using System.Runtime.CompilerServices;
 using System.IO;
 

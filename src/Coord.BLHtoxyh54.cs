@@ -14,7 +14,7 @@ namespace QUADATIA
             {
                 QUADATIASevenPar pars;
                 bool BLGridFixed = false;
-                double S00, S01, S02;
+                double geoX, geoY, geoZ;
                 double H0, dHGrid;
                 double xSE, ySE;
                 double B0, L0, H1;
@@ -76,9 +76,9 @@ namespace QUADATIA
                     }
                 }
 
-                S00 = 0;
-                S01 = 0;
-                S02 = 0;
+                geoX = 0;
+                geoY = 0;
+                geoZ = 0;
                 H0 = H;
                 dHGrid = 0;
                 h = H;
@@ -157,16 +157,16 @@ namespace QUADATIA
                         if (datumPar.eConvertMethod == 1 || datumPar.eConvertMethod == 2 || datumPar.eConvertMethod == 5)
                         {
                             if (datumPar.nVersion >= 17)
-                                BtoX(datumPar.SEAxis, datumPar.SEOblate, B, L, H, ref S00, ref S01, ref S02);
+                                BtoX(datumPar.SEAxis, datumPar.SEOblate, B, L, H, ref geoX, ref geoY, ref geoZ);
                             else
-                                BtoX(tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, B, L, H, ref S00, ref S01, ref S02);
+                                BtoX(tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, B, L, H, ref geoX, ref geoY, ref geoZ);
 
-                            XtoX((ConvertEnum)datumPar.eConvertMethod, datumPar.SPs, ref S00, ref S01, ref S02);
+                            XtoX((ConvertEnum)datumPar.eConvertMethod, datumPar.SPs, ref geoX, ref geoY, ref geoZ);
 
                             if (datumPar.nVersion >= 17)
-                                XtoB(datumPar.LEAxis, datumPar.LEOblate, S00, S01, S02, ref B, ref L, ref H);
+                                XtoB(datumPar.LEAxis, datumPar.LEOblate, geoX, geoY, geoZ, ref B, ref L, ref H);
                             else
-                                XtoB(tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, S00, S01, S02, ref B, ref L, ref H);
+                                XtoB(tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, geoX, geoY, geoZ, ref B, ref L, ref H);
 
                             B54 = B;
                             L54 = L;
@@ -209,16 +209,16 @@ namespace QUADATIA
                                 pars.Encrypt(datumPar.EncryptionPWD);
 
                             if (datumPar.nVersion >= 17)
-                                BtoX(datumPar.SEAxis, datumPar.SEOblate, B, L, H, ref S00, ref S01, ref S02);
+                                BtoX(datumPar.SEAxis, datumPar.SEOblate, B, L, H, ref geoX, ref geoY, ref geoZ);
                             else
-                                BtoX(tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, B, L, H, ref S00, ref S01, ref S02);
+                                BtoX(tempPar.pEllipser[datumPar.nSourceEllipse].dA, tempPar.pEllipser[datumPar.nSourceEllipse].dF, B, L, H, ref geoX, ref geoY, ref geoZ);
 
-                            XtoX(ConvertEnum.Bursa, pars, ref S00, ref S01, ref S02);
+                            XtoX(ConvertEnum.Bursa, pars, ref geoX, ref geoY, ref geoZ);
 
                             if (datumPar.nVersion >= 17)
-                                XtoB(datumPar.LEAxis, datumPar.LEOblate, S00, S01, S02, ref B, ref L, ref H);
+                                XtoB(datumPar.LEAxis, datumPar.LEOblate, geoX, geoY, geoZ, ref B, ref L, ref H);
                             else
-                                XtoB(tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, S00, S01, S02, ref B, ref L, ref H);
+                                XtoB(tempPar.pEllipser[datumPar.nTargetEllipse].dA, tempPar.pEllipser[datumPar.nTargetEllipse].dF, geoX, geoY, geoZ, ref B, ref L, ref H);
 
                             B54 = B;
                             L54 = L;

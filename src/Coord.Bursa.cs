@@ -106,33 +106,33 @@ namespace QUADATIA.CoordLib
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void X2XBursa(QUADATIASevenPar sPar, ref Double X, ref Double Y, ref Double Z)
         {
-            Double A, F, H;
-            Double AB, AC, AU, AX, AY;
+            Double DBX, DBY, DBZ;
+            Double a11, a12, a21, a22, a23;
 
             if (1 == IsEncrypted)
             {
                 sPar.Decrypt(sPar.EncryptionPWD);
             }
-            AB = Math.Cos(sPar.WY) * Math.Cos(sPar.WZ);
-            AC = Math.Cos(sPar.WY) * Math.Sin(sPar.WZ);
-            AU = Math.Sin(sPar.WX) * Math.Sin(sPar.WY) * Math.Cos(sPar.WZ) - Math.Cos(sPar.WX) * Math.Sin(sPar.WZ);
-            AX = Math.Sin(sPar.WX) * Math.Sin(sPar.WY) * Math.Sin(sPar.WZ) + Math.Cos(sPar.WX) * Math.Cos(sPar.WZ);
-            AY = Math.Sin(sPar.WX) * Math.Cos(sPar.WY);
-            double 方法 = Math.Cos(sPar.WX) * Math.Sin(sPar.WY) * Math.Cos(sPar.WZ) + Math.Sin(sPar.WX) * Math.Sin(sPar.WZ);
-            double 方法1 = Math.Cos(sPar.WX) * Math.Sin(sPar.WY) * Math.Sin(sPar.WZ) - Math.Sin(sPar.WX) * Math.Cos(sPar.WZ);
-            double 方法2 = Math.Cos(sPar.WX) * Math.Cos(sPar.WY);
-            A = AB * X + AC * Y - Math.Sin(sPar.WY) * Z;
-            F = AU * X + AX * Y + AY * Z;
-            H = 方法 * X + 方法1 * Y + 方法2 * Z;
-            A = A * (1 + sPar.K * 0.000001);
-            F *= 1 + sPar.K * 0.000001;
-            H = H * (1 + sPar.K * 0.000001);
-            A = A + sPar.DX;
-            F = F + sPar.DY;
-            H = H + sPar.DZ;
-            X = A;
-            Y = F;
-            Z = H;
+            a11 = Math.Cos(sPar.WY) * Math.Cos(sPar.WZ);
+            a12 = Math.Cos(sPar.WY) * Math.Sin(sPar.WZ);
+            a21 = Math.Sin(sPar.WX) * Math.Sin(sPar.WY) * Math.Cos(sPar.WZ) - Math.Cos(sPar.WX) * Math.Sin(sPar.WZ);
+            a22 = Math.Sin(sPar.WX) * Math.Sin(sPar.WY) * Math.Sin(sPar.WZ) + Math.Cos(sPar.WX) * Math.Cos(sPar.WZ);
+            a23 = Math.Sin(sPar.WX) * Math.Cos(sPar.WY);
+            double a31 = Math.Cos(sPar.WX) * Math.Sin(sPar.WY) * Math.Cos(sPar.WZ) + Math.Sin(sPar.WX) * Math.Sin(sPar.WZ);
+            double a32 = Math.Cos(sPar.WX) * Math.Sin(sPar.WY) * Math.Sin(sPar.WZ) - Math.Sin(sPar.WX) * Math.Cos(sPar.WZ);
+            double a33 = Math.Cos(sPar.WX) * Math.Cos(sPar.WY);
+            DBX = a11 * X + a12 * Y - Math.Sin(sPar.WY) * Z;
+            DBY = a21 * X + a22 * Y + a23 * Z;
+            DBZ = a31 * X + a32 * Y + a33 * Z;
+            DBX = DBX * (1 + sPar.K * 0.000001);
+            DBY *= 1 + sPar.K * 0.000001;
+            DBZ = DBZ * (1 + sPar.K * 0.000001);
+            DBX = DBX + sPar.DX;
+            DBY = DBY + sPar.DY;
+            DBZ = DBZ + sPar.DZ;
+            X = DBX;
+            Y = DBY;
+            Z = DBZ;
             if (1 == IsEncrypted)
             {
                 sPar.Encrypt(sPar.EncryptionPWD);
@@ -179,14 +179,14 @@ namespace QUADATIA.CoordLib
                                 { a31, a32, a33 }
                             };
             Double[] B = new Double[] { A.X, A.Y, A.Z };
-            Matrix SigmaXX = new Matrix();
-            Matrix V = new Matrix();
-            Matrix RowM = new Matrix();
-            Matrix MaxCorrectIndex = new Matrix();
-            Matrix LGI = new Matrix(array);
-            Matrix ELEV_LIST = new Matrix(3, 1, B);
-            new LEquations(LGI, ELEV_LIST).GetRootsetGinv(SigmaXX, V, RowM, MaxCorrectIndex, 0.0000000001);
-            Double[] outResult = SigmaXX.ToArray();
+            Matrix result = new Matrix();
+            Matrix ap = new Matrix();
+            Matrix mu = new Matrix();
+            Matrix mv = new Matrix();
+            Matrix rotation = new Matrix(array);
+            Matrix constants = new Matrix(3, 1, B);
+            new LEquations(rotation, constants).GetRootsetGinv(result, ap, mu, mv, 0.0000000001);
+            Double[] outResult = result.ToArray();
             X = outResult[0];
             Y = outResult[1];
             Z = outResult[2];

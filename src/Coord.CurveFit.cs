@@ -65,11 +65,11 @@ namespace QUADATIA.CoordLib
 					w = w.Add(b.Transpose().Multiply(weights[i]).Multiply(l));
 					u = u.Add(b.Transpose().Multiply(l));
 				}
-				Algorithm.Matrix inv = new Algorithm.Matrix(nbb);
+				Algorithm.Matrix normal = new Algorithm.Matrix(nbb);
 				Algorithm.Matrix ap = new Algorithm.Matrix();
 				Algorithm.Matrix mu = new Algorithm.Matrix();
 				Algorithm.Matrix mv = new Algorithm.Matrix();
-				if (inv.GInvertUV(ap, mu, mv, mv.Eps))
+				if (normal.GInvertUV(ap, mu, mv, mv.Eps))
 					q = ap;
 				dx = q.Multiply(w);
 				s0 -= w.Transpose().Multiply(dx).GetElement(0, 0);
@@ -117,39 +117,39 @@ namespace QUADATIA.CoordLib
 				{
 					QUADATIACalusH pXYZ0 = pXYZArray[0];
 					QUADATIACalusH pXYZ1 = pXYZArray[pXYZArray.Length - 1];
-					double h = pXYZ1.X - pXYZ0.X;
-					double o = pXYZ1.Y - pXYZ0.Y;
-					double r = Math.Atan(Math.Abs(o) / Math.Abs(h));
-					if (h >= 0 && o >= 0)
+					double dx = pXYZ1.X - pXYZ0.X;
+					double dy = pXYZ1.Y - pXYZ0.Y;
+					double azimuth = Math.Atan(Math.Abs(dy) / Math.Abs(dx));
+					if (dx >= 0 && dy >= 0)
 					{
 					}
-					else if (h >= 0 && o <= 0)
+					else if (dx >= 0 && dy <= 0)
 					{
-						r = 2 * Math.PI - r;
+						azimuth = 2 * Math.PI - azimuth;
 					}
-					else if (h <= 0 && o >= 0)
+					else if (dx <= 0 && dy >= 0)
 					{
-						r = Math.PI - r;
+						azimuth = Math.PI - azimuth;
 					}
-					else if (h <= 0 && o <= 0)
+					else if (dx <= 0 && dy <= 0)
 					{
-						r = r + Math.PI;
+						azimuth = azimuth + Math.PI;
 					}
-				if(r >= Math.PI * 2)
-					r = r - Math.PI * 2;
-					if (r < 0)
-						r = r + Math.PI * 2;
-					double y = Math.Sqrt(o * o + h * h);
-					double x = r - Math.PI / 2 + Math.PI;
-					if (x >= Math.PI * 2)
-						x = x - Math.PI * 2;
-					if (x < 0)
-						x = x + Math.PI * 2;
+					if (azimuth >= Math.PI * 2)
+						azimuth = azimuth - Math.PI * 2;
+					if (azimuth < 0)
+						azimuth = azimuth + Math.PI * 2;
+					double distance = Math.Sqrt(dy * dy + dx * dx);
+					double perpendicular = azimuth - Math.PI / 2 + Math.PI;
+					if (perpendicular >= Math.PI * 2)
+						perpendicular = perpendicular - Math.PI * 2;
+					if (perpendicular < 0)
+						perpendicular = perpendicular + Math.PI * 2;
 					QUADATIACalusH pXYZ2 = new QUADATIACalusH();
 					pXYZ2.Z = (pXYZ0.Z + pXYZ1.Z) / 2;
 					pXYZ2.H = (pXYZ0.H + pXYZ1.H) / 2;
-					pXYZ2.X = pXYZ0.X + y * Math.Cos(x);
-					pXYZ2.Y = pXYZ0.Y + y * Math.Sin(x);
+					pXYZ2.X = pXYZ0.X + distance * Math.Cos(perpendicular);
+					pXYZ2.Y = pXYZ0.Y + distance * Math.Sin(perpendicular);
 					pXYZArray = new QUADATIACalusH[3] { pXYZ0, pXYZ1, pXYZ2 };
 				}
 				switch (Model)

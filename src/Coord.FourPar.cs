@@ -16,9 +16,9 @@ namespace QUADATIA.CoordLib
         /// <param name="fPar">输出,坐标系转换参数</param>
         public static bool GetFourPar(QUADATIACalusFour[] pFourArray, int nNum, ref QUADATIAFourPar fPar)
         {
-            double a, f;
+            double rotation, scale;
 
-            double x = 0.0, y = 0.0, z = 0.0, r = 0.0, aa = 0.0, ab = 0.0, ac = 0.0, ad = 0.0, ae = 0.0, af = 0.0, ag, ah, ai;
+            double meanSX = 0.0, meanDX = 0.0, meanDY = 0.0, meanSY = 0.0, sumDYSX = 0.0, sumSYDX = 0.0, sumSXDX = 0.0, sumSYDY = 0.0, sumSXSX = 0.0, sumSYSY = 0.0, numerator, denominator, squareSum;
             int i;
             double[] DA;
             double[] DL;
@@ -30,23 +30,23 @@ namespace QUADATIA.CoordLib
                 return false;
             }
 
-            QUADATIACalusFour[] pArrayFour = new QUADATIACalusFour[nNum];
+            QUADATIACalusFour[] centered = new QUADATIACalusFour[nNum];
 
             #region 1.计算平均值，中心点
 
 
             for (i = 0; i < nNum; i++)
             {
-                x += pFourArray[i].SX;
-                y += pFourArray[i].DX;
-                z += pFourArray[i].DY;
-                r += pFourArray[i].SY;
+                meanSX += pFourArray[i].SX;
+                meanDX += pFourArray[i].DX;
+                meanDY += pFourArray[i].DY;
+                meanSY += pFourArray[i].SY;
             }
 
-            x /= nNum;
-            y /= nNum;
-            z /= nNum;
-            r /= nNum;
+            meanSX /= nNum;
+            meanDX /= nNum;
+            meanDY /= nNum;
+            meanSY /= nNum;
 
             #endregion
 
@@ -54,10 +54,10 @@ namespace QUADATIA.CoordLib
 
             for (i = 0; i < nNum; i++)
             {
-                pArrayFour[i].DX = pFourArray[i].DX - y;
-                pArrayFour[i].DY = pFourArray[i].DY - z;
-                pArrayFour[i].SX = pFourArray[i].SX - x;
-                pArrayFour[i].SY = pFourArray[i].SY - r;
+                centered[i].DX = pFourArray[i].DX - meanDX;
+                centered[i].DY = pFourArray[i].DY - meanDY;
+                centered[i].SX = pFourArray[i].SX - meanSX;
+                centered[i].SY = pFourArray[i].SY - meanSY;
             }
             #endregion
 
@@ -65,22 +65,22 @@ namespace QUADATIA.CoordLib
 
             for (i = 0; i < nNum; i++)
             {
-                aa += pArrayFour[i].DY * pArrayFour[i].SX;
-                ab += pArrayFour[i].SY * pArrayFour[i].DX;
-                ac += pArrayFour[i].SX * pArrayFour[i].DX;
-                ad += pArrayFour[i].SY * pArrayFour[i].DY;
-                ae += pArrayFour[i].SX * pArrayFour[i].SX;
-                af += pArrayFour[i].SY * pArrayFour[i].SY;
+                sumDYSX += centered[i].DY * centered[i].SX;
+                sumSYDX += centered[i].SY * centered[i].DX;
+                sumSXDX += centered[i].SX * centered[i].DX;
+                sumSYDY += centered[i].SY * centered[i].DY;
+                sumSXSX += centered[i].SX * centered[i].SX;
+                sumSYSY += centered[i].SY * centered[i].SY;
             }
-            ag = aa - ab;
-            ah = ac + ad;
-            ai = ae + af;
-            if (ah == 0 || ai == 0)
+            numerator = sumDYSX - sumSYDX;
+            denominator = sumSXDX + sumSYDY;
+            squareSum = sumSXSX + sumSYSY;
+            if (denominator == 0 || squareSum == 0)
             {
                 return false;
             }
-            a = Math.Atan2(ag, ah);
-            f = Math.Sqrt(ag * ag + ah * ah) / ai;
+            rotation = Math.Atan2(numerator, denominator);
+            scale = Math.Sqrt(numerator * numerator + denominator * denominator) / squareSum;
             #endregion
 
             #region 4.平差计算
@@ -96,15 +96,15 @@ namespace QUADATIA.CoordLib
                 DA[i * 4 + 1] = 0;
                 DA[i * 4 + 2] = 0;
                 DA[i * 4 + 3] = 1;
-                DL[i * 2] = pFourArray[i].DX - pFourArray[i].SX * Math.Cos(a) * f + pFourArray[i].SY * Math.Sin(a) * f;
-                DL[i * 2 + 1] = pFourArray[i].DY - pFourArray[i].SY * Math.Cos(a) * f - pFourArray[i].SX * Math.Sin(a) * f;
+                DL[i * 2] = pFourArray[i].DX - pFourArray[i].SX * Math.Cos(rotation) * scale + pFourArray[i].SY * Math.Sin(rotation) * scale;
+                DL[i * 2 + 1] = pFourArray[i].DY - pFourArray[i].SY * Math.Cos(rotation) * scale - pFourArray[i].SX * Math.Sin(rotation) * scale;
             }
             if (LeastSquareSolve(DA, hang, lie, DL, DATA) != 0)
             {
                 fPar.DX = DL[0];
                 fPar.DY = DL[1];
-                fPar.T = a;
-                fPar.K = f;
+                fPar.T = rotation;
+                fPar.K = scale;
             }
 
             #endregion

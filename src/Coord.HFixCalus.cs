@@ -153,10 +153,10 @@ namespace QUADATIA.CoordLib
                         }
                         break;
                     case HFixEnum.Pane:
-                        par = GenerateSplineFittingPar(pXYZArray, ref sigma0, ref rms, ref D);
+                        par = GenerateSplineFittingPar(pXYZArray, ref rms, ref sigma0, ref D);
                         break;
                     case HFixEnum.Curve:
-                        par = CurveFit(pXYZArray, ref sigma0, ref rms, ref D);
+                        par = CurveFit(pXYZArray, ref rms, ref sigma0, ref D);
                         break;
                     default:
                         break;
@@ -198,21 +198,21 @@ namespace QUADATIA.CoordLib
             double[] B = new double[nUsed * col];
             double[] pZArray = new double[nUsed];
             double[] pResult = new double[nUsed * nUsed];
-            double XTemp = 0;
-            double YTemp = 0;
+            double XMean = 0;
+            double YMean = 0;
             for (int i = 0; i < nUsed; i++)
             {
-                XTemp += pXYZArray[i].X;
-                YTemp += pXYZArray[i].Y;
+                XMean += pXYZArray[i].X;
+                YMean += pXYZArray[i].Y;
             }
-            XTemp /= nUsed;
-            YTemp /= nUsed;
+            XMean /= nUsed;
+            YMean /= nUsed;
 
             for (int i = 0; i < nUsed; i++)
             {
                 B[i * col] = 1;
-                B[i * col + 1] = pXYZArray[i].X - XTemp;
-                B[i * col + 2] = pXYZArray[i].Y - YTemp;
+                B[i * col + 1] = pXYZArray[i].X - XMean;
+                B[i * col + 2] = pXYZArray[i].Y - YMean;
                 pZArray[i] = pXYZArray[i].H - pXYZArray[i].Z;
             }
 
@@ -221,8 +221,8 @@ namespace QUADATIA.CoordLib
                 par.H0 = pZArray[0];
                 par.Kb = pZArray[1] * 1000000;
                 par.Kl = pZArray[2] * 1000000;
-                par.N0 = XTemp;
-                par.E0 = YTemp;
+                par.N0 = XMean;
+                par.E0 = YMean;
                 return true;
             }
             return false;
@@ -237,16 +237,16 @@ namespace QUADATIA.CoordLib
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool GetFreeHFixPar(QUADATIACalusH[] pXYZArray, int nUsed, ref QUADATIAFreeHFixPar par)
         {
-            double XTemp = 0;
-            double YTemp = 0;
+            double XSum = 0;
+            double YSum = 0;
             for (int i = 0; i < nUsed; i++)
             {
-                XTemp += pXYZArray[i].X;
-                YTemp += pXYZArray[i].Y;
+                XSum += pXYZArray[i].X;
+                YSum += pXYZArray[i].Y;
             }
             // 弧度转角分后取整，再转回弧度
-            par.B0 = (int)(XTemp * 3437.7467707849396 / nUsed + 0.5) * Math.PI / 10800.0;
-            par.L0 = (int)(YTemp * 3437.7467707849396 / nUsed + 0.5) * Math.PI / 10800.0;
+            par.B0 = (int)(XSum * 3437.7467707849396 / nUsed + 0.5) * Math.PI / 10800.0;
+            par.L0 = (int)(YSum * 3437.7467707849396 / nUsed + 0.5) * Math.PI / 10800.0;
 
             int col = 3;
             double[] B = new double[nUsed * col];

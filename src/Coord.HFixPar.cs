@@ -75,13 +75,13 @@ namespace QUADATIA.CoordLib
                 }
 
                 A1.Symmetric();
-                Matrix ZA3 = new Matrix(A1);
-                Matrix uA5 = new Matrix();
-                Matrix uA6 = new Matrix();
-                Matrix uA7 = new Matrix();
-                if (ZA3.GInvertUV(uA5, uA6, uA7, uA7.Eps))
+                Matrix normal = new Matrix(A1);
+                Matrix ap = new Matrix();
+                Matrix mu = new Matrix();
+                Matrix mv = new Matrix();
+                if (normal.GInvertUV(ap, mu, mv, mv.Eps))
                 {
-                    Q = uA5;
+                    Q = ap;
                 }
 
                 A = Q * A2;
@@ -192,13 +192,13 @@ namespace QUADATIA.CoordLib
                 }
 
                 A1.Symmetric();
-                Matrix A6 = new Matrix(A1);
-                Matrix uInv = new Matrix();
-                Matrix uM1 = new Matrix();
-                Matrix uM2 = new Matrix();
-                if (A6.GInvertUV(uInv, uM1, uM2, uM2.Eps))
+                Matrix normal = new Matrix(A1);
+                Matrix ap = new Matrix();
+                Matrix mu = new Matrix();
+                Matrix mv = new Matrix();
+                if (normal.GInvertUV(ap, mu, mv, mv.Eps))
                 {
-                    Q = uInv;
+                    Q = ap;
                 }
 
                 A = Q * A2;

@@ -25,29 +25,29 @@ namespace QUADATIA.CoordLib
         {
             int j = 0;
 
-            double t0 = 0;
-            double t1 = 0;
-            double t2 = 0;
-            double t3 = 0;
-            double t4 = 0;
-            double t5 = 0;
-            double t6 = 0;
-            double t7 = 0;
-            double t8 = 0;
-            double t9 = 0;
-            double t10 = 0;
-            double t11 = 0;
-            double t12 = 0;
-            double t13 = 0;
-            double t14 = 0;
-            double t15 = 0;
-            double t16 = 0;
-            double t17 = 0;
-            double t18 = 0;
+            double scale = 0;
+            double shiftX = 0;
+            double shiftY = 0;
+            double rotation = 0;
+            double x0 = 0;
+            double y0 = 0;
+            double meanSX = 0;
+            double meanSY = 0;
+            double meanDX = 0;
+            double meanDY = 0;
+            double sumDYSX = 0;
+            double sumSYDX = 0;
+            double sumSXDX = 0;
+            double sumSYDY = 0;
+            double sumSXSX = 0;
+            double sumSYSY = 0;
+            double numerator = 0;
+            double denominator = 0;
+            double squareSum = 0;
 
-            ZHDLGOCalusOneStep[] tPtArray;
+            ZHDLGOCalusOneStep[] centered;
 
-            double[] Left, Right, TheFinaArray;
+            double[] Left, Right, work;
 
             if (0 == nNum) return false;
 
@@ -55,19 +55,19 @@ namespace QUADATIA.CoordLib
             {
                 //只有一个已知点，只求解平移量
 
-                t1 = pKoreaEightArray[0].DX - pKoreaEightArray[0].SX;
-                t2 = pKoreaEightArray[0].DY - pKoreaEightArray[0].SY;
-                t3 = 0;
-                t0 = 1;
-                t4 = pKoreaEightArray[0].SX;
-                t5 = pKoreaEightArray[0].SY;
+                shiftX = pKoreaEightArray[0].DX - pKoreaEightArray[0].SX;
+                shiftY = pKoreaEightArray[0].DY - pKoreaEightArray[0].SY;
+                rotation = 0;
+                scale = 1;
+                x0 = pKoreaEightArray[0].SX;
+                y0 = pKoreaEightArray[0].SY;
 
-                kPar.DX = t1;
-                kPar.DY = t2;
-                kPar.T = t3;
-                kPar.K = t0;
-                kPar.X0 = t4;
-                kPar.Y0 = t5;
+                kPar.DX = shiftX;
+                kPar.DY = shiftY;
+                kPar.T = rotation;
+                kPar.K = scale;
+                kPar.X0 = x0;
+                kPar.Y0 = y0;
                 kPar.Lat0 = Lat0;
                 kPar.Lon0 = Lon0;
             }
@@ -75,105 +75,105 @@ namespace QUADATIA.CoordLib
             {
                 //只有两个已知点，取平均平移量
 
-                t1 = ((pKoreaEightArray[0].DX - pKoreaEightArray[0].SX) + (pKoreaEightArray[1].DX - pKoreaEightArray[1].SX)) / 2;
-                t2 = ((pKoreaEightArray[0].DY - pKoreaEightArray[0].SY) + (pKoreaEightArray[1].DY - pKoreaEightArray[1].SY)) / 2;
-                t3 = 0;
-                t0 = 1;
+                shiftX = ((pKoreaEightArray[0].DX - pKoreaEightArray[0].SX) + (pKoreaEightArray[1].DX - pKoreaEightArray[1].SX)) / 2;
+                shiftY = ((pKoreaEightArray[0].DY - pKoreaEightArray[0].SY) + (pKoreaEightArray[1].DY - pKoreaEightArray[1].SY)) / 2;
+                rotation = 0;
+                scale = 1;
 
                 //从原始坐标系获取X0点和Y0点坐标
 
-                t4 = ((pKoreaEightArray[0].SX + pKoreaEightArray[1].SX) / 2);
-                t5 = ((pKoreaEightArray[0].SY + pKoreaEightArray[1].SY) / 2);
+                x0 = ((pKoreaEightArray[0].SX + pKoreaEightArray[1].SX) / 2);
+                y0 = ((pKoreaEightArray[0].SY + pKoreaEightArray[1].SY) / 2);
 
-                kPar.DX = t1;
-                kPar.DY = t2;
-                kPar.T = t3;
-                kPar.K = t0;
-                kPar.X0 = t4;
-                kPar.Y0 = t5;
+                kPar.DX = shiftX;
+                kPar.DY = shiftY;
+                kPar.T = rotation;
+                kPar.K = scale;
+                kPar.X0 = x0;
+                kPar.Y0 = y0;
                 kPar.Lat0 = Lat0;
                 kPar.Lon0 = Lon0;
             }
             else
             {
-                tPtArray = new ZHDLGOCalusOneStep[nNum];
+                centered = new ZHDLGOCalusOneStep[nNum];
 
                 //约化坐标系，生成约化的坐标原点
 
                 for (j = 0; j < nNum; j++)
                 {
-                    t4 += pKoreaEightArray[j].SX;
-                    t5 += pKoreaEightArray[j].SY;
+                    x0 += pKoreaEightArray[j].SX;
+                    y0 += pKoreaEightArray[j].SY;
                 }
 
-                t4 /= nNum;
-                t5 /= nNum;
+                x0 /= nNum;
+                y0 /= nNum;
 
-                kPar.X0 = t4;
-                kPar.Y0 = t5;
+                kPar.X0 = x0;
+                kPar.Y0 = y0;
                 kPar.Lat0 = Lat0;
                 kPar.Lon0 = Lon0;
 
                 for (j = 0; j < nNum; j++)
                 {
-                    pKoreaEightArray[j].SX -= t4;
-                    pKoreaEightArray[j].SY -= t5;
-                    pKoreaEightArray[j].DX -= t4;
-                    pKoreaEightArray[j].DY -= t5;
+                    pKoreaEightArray[j].SX -= x0;
+                    pKoreaEightArray[j].SY -= y0;
+                    pKoreaEightArray[j].DX -= x0;
+                    pKoreaEightArray[j].DY -= y0;
                 }
 
                 //求取重心
 
                 for (j = 0; j < nNum; j++)
                 {
-                    t6 += pKoreaEightArray[j].SX;
-                    t7 += pKoreaEightArray[j].SY;
-                    t8 += pKoreaEightArray[j].DX;
-                    t9 += pKoreaEightArray[j].DY;
+                    meanSX += pKoreaEightArray[j].SX;
+                    meanSY += pKoreaEightArray[j].SY;
+                    meanDX += pKoreaEightArray[j].DX;
+                    meanDY += pKoreaEightArray[j].DY;
                 }
 
-                t6 /= nNum;
-                t7 /= nNum;
-                t8 /= nNum;
-                t9 /= nNum;
+                meanSX /= nNum;
+                meanSY /= nNum;
+                meanDX /= nNum;
+                meanDY /= nNum;
 
                 for (j = 0; j < nNum; j++)
                 {
-                    tPtArray[j].SX = pKoreaEightArray[j].SX - t6;
-                    tPtArray[j].SY = pKoreaEightArray[j].SY - t7;
-                    tPtArray[j].DX = pKoreaEightArray[j].DX - t8;
-                    tPtArray[j].DY = pKoreaEightArray[j].DY - t9;
+                    centered[j].SX = pKoreaEightArray[j].SX - meanSX;
+                    centered[j].SY = pKoreaEightArray[j].SY - meanSY;
+                    centered[j].DX = pKoreaEightArray[j].DX - meanDX;
+                    centered[j].DY = pKoreaEightArray[j].DY - meanDY;
                 }
 
                 for (j = 0; j < nNum; j++)
                 {
-                    t10 += tPtArray[j].DY * tPtArray[j].SX;
-                    t11 += tPtArray[j].SY * tPtArray[j].DX;
-                    t12 += tPtArray[j].SX * tPtArray[j].DX;
-                    t13 += tPtArray[j].SY * tPtArray[j].DY;
-                    t14 += tPtArray[j].SX * tPtArray[j].SX;
-                    t15 += tPtArray[j].SY * tPtArray[j].SY;
+                    sumDYSX += centered[j].DY * centered[j].SX;
+                    sumSYDX += centered[j].SY * centered[j].DX;
+                    sumSXDX += centered[j].SX * centered[j].DX;
+                    sumSYDY += centered[j].SY * centered[j].DY;
+                    sumSXSX += centered[j].SX * centered[j].SX;
+                    sumSYSY += centered[j].SY * centered[j].SY;
                 }
 
-                t16 = t10 - t11;
-                t17 = t12 + t13;
-                t18 = t14 + t15;
+                numerator = sumDYSX - sumSYDX;
+                denominator = sumSXDX + sumSYDY;
+                squareSum = sumSXSX + sumSYSY;
 
-                if (0 == t17 || 0 == t18)
+                if (0 == denominator || 0 == squareSum)
                 {
                     return false;
                 }
 
                 //求解旋转角与尺度比
 
-                t3 = Math.Atan2(t16, t17);
-                t0 = Math.Sqrt(t16 * t16 + t17 * t17) / t18;
+                rotation = Math.Atan2(numerator, denominator);
+                scale = Math.Sqrt(numerator * numerator + denominator * denominator) / squareSum;
 
                 //求解平移参数
 
                 Left = new double[nNum * 2 * 2];
                 Right = new double[nNum * 2];
-                TheFinaArray = new double[nNum * 2 * nNum * 2];
+                work = new double[nNum * 2 * nNum * 2];
 
                 for (j = 0; j < nNum; j++)
                 {
@@ -182,18 +182,18 @@ namespace QUADATIA.CoordLib
                     Left[j * 4 + 2] = 0;
                     Left[j * 4 + 3] = 1;
 
-                    Right[j * 2] = pKoreaEightArray[j].DX - pKoreaEightArray[j].SX * Math.Cos(t3) * t0 + pKoreaEightArray[j].SY * Math.Sin(t3) * t0;
-                    Right[j * 2 + 1] = pKoreaEightArray[j].DY - pKoreaEightArray[j].SY * Math.Cos(t3) * t0 - pKoreaEightArray[j].SX * Math.Sin(t3) * t0;
+                    Right[j * 2] = pKoreaEightArray[j].DX - pKoreaEightArray[j].SX * Math.Cos(rotation) * scale + pKoreaEightArray[j].SY * Math.Sin(rotation) * scale;
+                    Right[j * 2 + 1] = pKoreaEightArray[j].DY - pKoreaEightArray[j].SY * Math.Cos(rotation) * scale - pKoreaEightArray[j].SX * Math.Sin(rotation) * scale;
                 }
 
                 //提取参数信息
 
-                if (0 != LeastSquareSolve(Left, nNum * 2, 2, Right, TheFinaArray))
+                if (0 != LeastSquareSolve(Left, nNum * 2, 2, Right, work))
                 {
                     kPar.DX = Right[0];
                     kPar.DY = Right[1];
-                    kPar.T = t3;
-                    kPar.K = t0;
+                    kPar.T = rotation;
+                    kPar.K = scale;
                 }
             }
 

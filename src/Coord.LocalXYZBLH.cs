@@ -122,12 +122,12 @@ namespace QUADATIA.CoordLib
 			ref double X, ref double Y, ref double Z,
 			ref double B, ref double L, ref double H)
 		{
-			double A = 0.0;
-			double F = 0.0;
+			double B84 = 0.0;
+			double L84 = 0.0;
+			double H84 = 0.0;
+			double x = 0.0;
+			double y = 0.0;
 			double h = 0.0;
-			double x28 = 0.0;
-			double y28 = 0.0;
-			double h28 = 0.0;
 
 			if (datumPar.nVersion < 17)
 			{
@@ -136,7 +136,7 @@ namespace QUADATIA.CoordLib
 					X84,
 					Y84,
 					Z84,
-					ref A, ref F, ref h);
+					ref B84, ref L84, ref H84);
 			}
 			else
 			{
@@ -145,15 +145,15 @@ namespace QUADATIA.CoordLib
 					X84,
 					Y84,
 					Z84,
-					ref A, ref F, ref h);
+					ref B84, ref L84, ref H84);
 			}
 
-			BLHtoxyh(datumPar, tempPar, A, F, h, ref x28, ref y28, ref h28);
+			BLHtoxyh(datumPar, tempPar, B84, L84, H84, ref x, ref y, ref h);
 
 			//平面Y
-			DeleteReelNumber((Coord.ProjectionEnum)datumPar.nProj, datumPar.PPs, ref y28);
+			DeleteReelNumber((Coord.ProjectionEnum)datumPar.nProj, datumPar.PPs, ref y);
 
-			xyh2LocalXYZBLH(datumPar, tempPar, x28, y28, h28, ref B, ref L, ref H, ref X, ref Y, ref Z);
+			xyh2LocalXYZBLH(datumPar, tempPar, x, y, h, ref B, ref L, ref H, ref X, ref Y, ref Z);
 		}
 	}
 

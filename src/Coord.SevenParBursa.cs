@@ -6,7 +6,7 @@ namespace QUADATIA.CoordLib
     public partial class Coord
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static bool GetSevenParByFourPar(QUADATIACalusSeven[] points, int count, Coord.ProjectionEnum projection, double projParam1, double projParam2, double x, double y, QUADATIAProjPars projPars, ref QUADATIASevenPar sevenPar)
+        static bool GetSevenParByFourPar(QUADATIACalusSeven[] points, int count, Coord.ProjectionEnum projection, double sa, double sf, double da, double df, QUADATIAProjPars projPars, ref QUADATIASevenPar sevenPar)
         {
             if (count < 3)
             {
@@ -21,7 +21,7 @@ namespace QUADATIA.CoordLib
             {
                 double north = 0d;
                 double east = 0d;
-                Btox(projection, projParam1, projParam2, projPars, points[i].B, points[i].L, ref height, ref north, ref east, true, true);
+                Btox(projection, sa, sf, projPars, points[i].B, points[i].L, ref height, ref north, ref east, true, true);
                 fourPoints[i].SX = north;
                 fourPoints[i].SY = east;
                 fourPoints[i].DX = points[i].x;
@@ -80,16 +80,15 @@ namespace QUADATIA.CoordLib
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GetSevenPar_Bursa(int nNum, ZHDPT[] pXYZSArray, ZHDPT[] pXYZDArray, ref QUADATIASevenPar fPar)
         {
-            int count = nNum;
-            if (count < 3)
+            if (nNum < 3)
             {
                 return false;
             }
 
-            double[] matrix = new double[count * 3 * 7];
-            double[] values = new double[count * 3];
-            double[] work = new double[count * 3 * count * 3];
-            for (int i = 0; i < count; i++)
+            double[] matrix = new double[nNum * 3 * 7];
+            double[] values = new double[nNum * 3];
+            double[] work = new double[nNum * 3 * nNum * 3];
+            for (int i = 0; i < nNum; i++)
             {
                 int row = i * 21;
 
@@ -122,7 +121,7 @@ namespace QUADATIA.CoordLib
                 values[i * 3 + 2] = pXYZDArray[i].Z - pXYZSArray[i].Z;
             }
 
-            if (LeastSquareSolve(matrix, count * 3, 7, values, work) == 0)
+            if (LeastSquareSolve(matrix, nNum * 3, 7, values, work) == 0)
             {
                 return false;
             }

@@ -189,16 +189,16 @@ namespace QUADATIA.CoordLib
                         break;
                 }
                 a += GetExpandDeltaA();
-                double temea = 1.0 / f;
-                temea += GetExpandDeltaInverseF();
-                f = 1.0 / temea;
+                double flattening = 1.0 / f;
+                flattening += GetExpandDeltaInverseF();
+                f = 1.0 / flattening;
                 e2 = (a * a - (a * ((f - 1.0)/f)) * (a * ((f - 1.0)/f))) / (a * a);
-                double B1 = GetExpandDeltaB(B, L, H);
-                double L1 = GetExpandDeltaL(B, L, H);
-                double H1 = GetExpandDeltaH(B, L, H);
-                B += B1;
-                L += L1;
-                H = H + H1;
+                double dB = GetExpandDeltaB(B, L, H);
+                double dL = GetExpandDeltaL(B, L, H);
+                double dH = GetExpandDeltaH(B, L, H);
+                B += dB;
+                L += dL;
+                H = H + dH;
             }
             double A = 1.0 + 3.0 / 4.0 * e2 + 45.0 / 64.0 * Math.Pow(e2, 2) + 175.0 / 256.0 * Math.Pow(e2, 3) + 11025.0 / 16384.0 * Math.Pow(e2, 4);
             double B0e = -1.0 / 2.0 * (3.0 / 4.0 * e2 + 15.0 / 16.0 * Math.Pow(e2, 2) + 525.0 / 512.0 * Math.Pow(e2, 3) + 2205.0 / 2048.0 * Math.Pow(e2, 4));
@@ -207,12 +207,12 @@ namespace QUADATIA.CoordLib
             double E = 315.0 / 131072 * Math.Pow(e2, 4);
             double l = L - L0;
             double T = Math.Tan(B);
-            double O = l * Math.Cos(B);
+            double n = l * Math.Cos(B);
             double x = e2 / (1 - e2) * Math.Pow(Math.Cos(B), 2);
-            double y = a / Math.Sqrt(1 - e2 * Math.Pow(Math.Sin(B), 2));
+            double N = a / Math.Sqrt(1 - e2 * Math.Pow(Math.Sin(B), 2));
             double X = a * (1 - e2) * (A * B + B0e * Math.Sin(2 * B) + C * Math.Sin(4 * B) + D1 * Math.Sin(6 * B) + E * Math.Sin(8 * B));
-            m_x = X + 1.0 / 2.0 * y * T * Math.Pow(O, 2) + 1.0 / 24.0 * (5 - Math.Pow(T, 2) + 9 * x + 4 * Math.Pow(x, 2)) * y * T * Math.Pow(O, 4) + 1.0 / 720.0 * (61 - 58 * Math.Pow(T, 2) + Math.Pow(T, 4)) * y * T * Math.Pow(O, 6);
-            m_y = y * O + 1.0 / 6.0 * (1 - Math.Pow(T, 2) + x) * y * Math.Pow(O, 3) + 1.0 / 120.0 * (5 - 18 * Math.Pow(T, 2) + Math.Pow(T, 4) + 14 * x - 58 * x * Math.Pow(T, 2)) * y * Math.Pow(O, 5);
+            m_x = X + 1.0 / 2.0 * N * T * Math.Pow(n, 2) + 1.0 / 24.0 * (5 - Math.Pow(T, 2) + 9 * x + 4 * Math.Pow(x, 2)) * N * T * Math.Pow(n, 4) + 1.0 / 720.0 * (61 - 58 * Math.Pow(T, 2) + Math.Pow(T, 4)) * N * T * Math.Pow(n, 6);
+            m_y = N * n + 1.0 / 6.0 * (1 - Math.Pow(T, 2) + x) * N * Math.Pow(n, 3) + 1.0 / 120.0 * (5 - 18 * Math.Pow(T, 2) + Math.Pow(T, 4) + 14 * x - 58 * x * Math.Pow(T, 2)) * N * Math.Pow(n, 5);
         }
 
         /// <summary>
@@ -227,19 +227,19 @@ namespace QUADATIA.CoordLib
             a += h * (1 - e2 * Math.Pow(Math.Sin(Bc), 2)) / Math.Sqrt(1 - e2);
             double e = Math.Sqrt(1 - (1 - 1 / f) * (1 - 1 / f));
             double r = a * Math.Cos(B0) / Math.Sqrt(1 - Math.Pow(e * Math.Sin(B0), 2));
-            double y = Math.Tan(Math.PI / 4 + B0 / 2) * Math.Pow((1 - e * Math.Sin(B0)) / (1 + e * Math.Sin(B0)), e / 2);
-            y = Math.Log(y) / Math.Log(2.71828182845904);
-            double z = -r * y;
-            double x = Math.Tan(Math.PI / 4 + B / 2) * Math.Pow((1 - e * Math.Sin(B)) / (1 + e * Math.Sin(B)), e / 2);
-            x = Math.Log(x) / Math.Log(2.71828182845904);
+            double q0 = Math.Tan(Math.PI / 4 + B0 / 2) * Math.Pow((1 - e * Math.Sin(B0)) / (1 + e * Math.Sin(B0)), e / 2);
+            q0 = Math.Log(q0) / Math.Log(2.71828182845904);
+            double x0 = -r * q0;
+            double q = Math.Tan(Math.PI / 4 + B / 2) * Math.Pow((1 - e * Math.Sin(B)) / (1 + e * Math.Sin(B)), e / 2);
+            q = Math.Log(q) / Math.Log(2.71828182845904);
 
             if ((B0 == 0) || Math.Abs(B0) < 1e-12)
             {
-                m_x = r * x + z;
+                m_x = r * q + x0;
             }
             else
             {
-                m_x = r * x;
+                m_x = r * q;
             }
 
             m_y = r * (L - L0);

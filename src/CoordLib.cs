@@ -246,18 +246,18 @@ namespace QUADATIA.CoordLib
                     }
                     else if (processingmode == 1)
                     {
-                        QUADATIASevenPar QUADATIASevenPars = new QUADATIASevenPar();
-                        QUADATIASevenPars.DX = 0;
-                        QUADATIASevenPars.DY = 0;
-                        QUADATIASevenPars.DZ = 0;
-                        QUADATIASevenPars.WX = 0;
-                        QUADATIASevenPars.WZ = 0;
-                        QUADATIASevenPars.WY = 0;
-                        QUADATIASevenPars.K = 0;
+                        QUADATIASevenPar sevenPar = new QUADATIASevenPar();
+                        sevenPar.DX = 0;
+                        sevenPar.DY = 0;
+                        sevenPar.DZ = 0;
+                        sevenPar.WX = 0;
+                        sevenPar.WZ = 0;
+                        sevenPar.WY = 0;
+                        sevenPar.K = 0;
 
                         if (datumPar.IsEncrypted == 1)
                         {
-                            QUADATIASevenPars.Encrypt(datumPar.EncryptionPWD);
+                            sevenPar.Encrypt(datumPar.EncryptionPWD);
                         }
 
                         if (datumPar.nVersion < 17)
@@ -270,7 +270,7 @@ namespace QUADATIA.CoordLib
                             BtoX(datumPar.SEAxis, datumPar.SEOblate, B, L, H, ref spaceX, ref spaceY, ref spaceZ);
                         }
 
-                        XtoX(Coord.ConvertEnum.Bursa, QUADATIASevenPars, ref spaceX, ref spaceY, ref spaceZ);
+                        XtoX(Coord.ConvertEnum.Bursa, sevenPar, ref spaceX, ref spaceY, ref spaceZ);
 
                         if (datumPar.nVersion < 17)
                         {

@@ -15,9 +15,9 @@ namespace QUADATIA
                 QUADATIASevenPar pars;
                 bool BLGridFixed = false;
                 double geoX, geoY, geoZ;
-                double H0, dHGrid;
+                double inputH, dHGrid;
                 double xSE, ySE;
-                double B0, L0, H1;
+                double inputB, inputL, H1;
                 double dB, dL;
                 double hTemp, xTemp, yTemp;
                 double hRes;
@@ -79,16 +79,16 @@ namespace QUADATIA
                 geoX = 0;
                 geoY = 0;
                 geoZ = 0;
-                H0 = H;
+                inputH = H;
                 dHGrid = 0;
                 h = H;
                 xSE = 0;
                 ySE = 0;
-                B0 = B;
-                L0 = L;
+                inputB = B;
+                inputL = L;
                 H1 = H;
-                B54 = B0;
-                L54 = L0;
+                B54 = inputB;
+                L54 = inputL;
 
                 //经纬度格网改正
                 if (datumPar.IsEnableBGrid != 0 && datumPar.IsEnableLGrid != 0 && datumPar.BGridFile != "" && datumPar.LGridFile != "")
@@ -102,9 +102,9 @@ namespace QUADATIA
                     else if (File.Exists(fullpath + GetString(150) + datumPar.BGridFile))
                         datumPar.pBFixGrid.FilePath = fullpath + GetString(150) + datumPar.BGridFile;
 
-                    dB = GetGridValue(datumPar.pBFixGrid, B0, L0);
+                    dB = GetGridValue(datumPar.pBFixGrid, inputB, inputL);
                     dB = dB / 10000 / 3600 / 180 * Math.PI;
-                    B54 = B0 - dB;
+                    B54 = inputB - dB;
 
                     InitGrid(datumPar.pLFixGrid, 4);
                     datumPar.pLFixGrid.FilePath = "";
@@ -113,9 +113,9 @@ namespace QUADATIA
                     else if (File.Exists(fullpath + GetString(150) + datumPar.LGridFile))
                         datumPar.pLFixGrid.FilePath = fullpath + GetString(150) + datumPar.LGridFile;
 
-                    dL = GetGridValue(datumPar.pLFixGrid, B0, L0);
+                    dL = GetGridValue(datumPar.pLFixGrid, inputB, inputL);
                     dL = dL / 10000 / 3600 / 180 * Math.PI;
-                    L54 = L0 - dL;
+                    L54 = inputL - dL;
 
                     if (datumPar.nVersion >= 17)
                         Btox((ProjectionEnum)datumPar.nProj, datumPar.LEAxis, datumPar.LEOblate, datumPar.PPs, B54, L54, ref H, ref x, ref y, datumPar.PPs.North, datumPar.PPs.Eath);
@@ -124,7 +124,7 @@ namespace QUADATIA
 
                     BLGridFixed = datumPar.pBFixGrid.FilePath != "" && datumPar.pLFixGrid.FilePath != "";
                     if (!BLGridFixed)
-                        H = H0;     //格网文件缺失时按基准转换，还原投影改变的高程
+                        H = inputH;     //格网文件缺失时按基准转换，还原投影改变的高程
                 }
 
                 if (datumPar.nVersion >= 17)
@@ -310,7 +310,7 @@ namespace QUADATIA
                         {
                             if (processingmode == 0)
                             {
-                                h = H0;
+                                h = inputH;
                                 if (datumPar.nHFixMode == 3)
                                 {
                                     xRound = Math.Round(xSE, 4);
@@ -402,8 +402,8 @@ namespace QUADATIA
 
                     if (File.Exists(datumPar.pHFixGrid.FilePath))
                     {
-                        dHGrid = GetGridValue(datumPar.pHFixGrid, B0, L0);
-                        h = H0 - dHGrid;
+                        dHGrid = GetGridValue(datumPar.pHFixGrid, inputB, inputL);
+                        h = inputH - dHGrid;
                     }
                 }
 
